@@ -38,7 +38,7 @@ namespace AspNetCoreGeneratedDocument
             header.Append(" / ");
             header.AppendHtml(Html.ActionLink(backLink, "Index", "Storage", new { area = "Storage", id = ViewBag.BranchId }));
             header.Append(" / ");
-            header.AppendHtml(Html.ActionLink("Import from file", "Import", "Storage"));
+            header.AppendHtml(Html.ActionLink("Import from file", "JSONImport", "Storage"));
             header.AppendHtml($"/ {ViewBag.Title}");
 
             // The layout renders after this page body, so setting SubHeader here still reaches the

@@ -9,6 +9,9 @@ namespace Sellerix.Storage.Web.Area.Areas.Storage.Helpers
     /// </summary>
     public interface IStorageItemMetadata
     {
+        /// <summary>
+        /// Returns per-type lists describing the data types of a storage item type.
+        /// </summary>
         IReadOnlyList<BaseDataType> GetBaseDataTypes(Type t);
 
         IReadOnlyList<string> GetDescriptions(Type t);
