@@ -35,7 +35,8 @@ public class ImportExport
         return new BaseClientService.Initializer
         {
             HttpClientInitializer = Credential,
-            ApplicationName = _configs.CurrentValue.GoogleApplicationName
+            ApplicationName = _configs.CurrentValue.GoogleApplicationName,
+            BaseUri = string.IsNullOrEmpty(_configs.CurrentValue.GoogleBaseUri) ? null : _configs.CurrentValue.GoogleBaseUri
         };
     }
 
