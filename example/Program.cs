@@ -23,6 +23,12 @@ builder.Services.AddIdentity<ApplicationUser, IdentityRole>(o =>
         o.Password.RequireNonAlphanumeric = false;
     })
     .AddEntityFrameworkStores<UsersDbContext>();
+// A refused user gets 403, not a redirect to a page the host doesn't have.
+builder.Services.ConfigureApplicationCookie(o => o.Events.OnRedirectToAccessDenied = context =>
+{
+    context.Response.StatusCode = StatusCodes.Status403Forbidden;
+    return Task.CompletedTask;
+});
 builder.Services.AddControllersWithViews();
 builder.Services.AddScoped<UserService>();
 builder.Services.AddSellerixStorage(builder.Configuration.GetConnectionString("Storage"), GameData.Grids);

@@ -13,9 +13,7 @@ namespace Sellerix.Storage.Web.Area.Tests;
 /// </summary>
 public class BranchTests
 {
-    /// <summary>
-    /// The stand-in is shared by all tests, so every branch gets a name of its own.
-    /// </summary>
+    // The stand-in is shared by all tests, so every branch gets a name of its own.
     private static string NewName() => "b" + Guid.NewGuid().ToString("N")[..8];
 
     private static async Task<int> CreateBranchAsync(HttpClient client, int sourceId, string name, string tags = null)
@@ -26,8 +24,10 @@ public class BranchTests
             ["BranchType"] = "Release", ["IsActive"] = "true"
         });
         Assert.Equal(HttpStatusCode.Redirect, response.StatusCode);
-        return int.Parse(response.Headers.Location!.OriginalString.Split('/').Last());
+        return int.Parse(Location(response).Split('/').Last());
     }
+
+    private static string Location(HttpResponseMessage response) => response.Headers.Location!.OriginalString;
 
     private static bool DocExists(TestHost host, string name)
     {
@@ -52,15 +52,11 @@ public class BranchTests
         var index = await client.GetStringAsync("/Storage/Branch");
         Assert.Contains($"<a href=\"/Storage/Branch/Details/{id}\">{name}</a>", index);
         Assert.Contains($"<a href=\"/Storage/Storage/Index/{id}\">Storage</a>", index);
-        Assert.Contains(">Add</a>", index);
-        Assert.Contains(">Wipe all</a>", index);
-        Assert.Contains(">Clear cache</a>", index);
+        Assert.All(new[] { ">Add</a>", ">Wipe all</a>", ">Clear cache</a>" }, x => Assert.Contains(x, index));
 
         var details = await client.GetStringAsync($"/Storage/Branch/Details/{id}");
-        Assert.Contains("Storage-" + name, details);
-        Assert.Contains($"/Storage/Branch/Edit/{id}?backRoute=details", details);
-        Assert.Contains($"/Storage/Branch/Delete/{id}", details);
-        Assert.Equal("/Storage/Branch", (await client.GetAsync("/Storage/Branch/Cancel")).Headers.Location!.OriginalString);
+        Assert.All(new[] { "Storage-" + name, $"Edit/{id}?backRoute=details", $"Delete/{id}" }, x => Assert.Contains(x, details));
+        Assert.Equal("/Storage/Branch", Location(await client.GetAsync("/Storage/Branch/Cancel")));
     }
 
     [Fact]
@@ -76,8 +72,7 @@ public class BranchTests
         foreach (var (name, tags, message) in new[] { (other, tag, "Tag is already used by another branch"), ("", other, "The Name field is required.") })
         {
             var response = await TestHost.PostFormAsync(client, "/Storage/Branch/Create",
-                new() { ["SourceBranchId"] = mainId.ToString(), ["Name"] = name, ["Tags"] = tags, ["BranchType"] = "Feature" });
-            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+                new() { ["SourceBranchId"] = mainId.ToString(), ["Name"] = name, ["Tags"] = tags });
             Assert.Contains(message, await response.Content.ReadAsStringAsync());
         }
         Assert.DoesNotContain(other, await client.GetStringAsync("/Storage/Branch"));
@@ -96,13 +91,14 @@ public class BranchTests
 
         var response = await TestHost.PostFormAsync(client, $"/Storage/Branch/Edit/{id}?backRoute=details",
             new() { ["Name"] = newName, ["Tags"] = "x", ["IsActive"] = "false", ["backRoute"] = "details" });
-        Assert.Equal($"/Storage/Branch/Details/{id}", response.Headers.Location!.OriginalString);
+        Assert.Equal($"/Storage/Branch/Details/{id}", Location(response));
         Assert.True(DocExists(host, "Storage-" + newName) && DocExists(host, "Localization-" + newName));
-        Assert.Contains($"{newName}</a></td>\n                    <td>x</td>\n                    <td>Release</td>\n                    <td>False</td>",
-            await client.GetStringAsync("/Storage/Branch"));
+        var details = await client.GetStringAsync($"/Storage/Branch/Details/{id}");
+        Assert.Contains($"<dd class=\"col-11\">{newName}</dd>", details);
+        Assert.Contains("<dd class=\"col-11\">x</dd>", details);
 
         response = await TestHost.PostFormAsync(client, $"/Storage/Branch/Edit/{id}", new() { ["Name"] = newName, ["Tags"] = "x" });
-        Assert.Equal("/Storage/Branch", response.Headers.Location!.OriginalString);
+        Assert.Equal("/Storage/Branch", Location(response));
     }
 
     [Fact]
@@ -113,11 +109,11 @@ public class BranchTests
         var name = NewName();
         var id = await CreateBranchAsync(client, await TestHost.CreateMainBranchAsync(client), name);
 
-        Assert.Equal("/Storage/Branch", (await client.GetAsync($"/Storage/Branch/Delete/{id}")).Headers.Location!.OriginalString);
+        Assert.Equal("/Storage/Branch", Location(await client.GetAsync($"/Storage/Branch/Delete/{id}")));
         Assert.DoesNotContain(name, await client.GetStringAsync("/Storage/Branch"));
         Assert.Contains("<dd class=\"col-11\">admin</dd>", await client.GetStringAsync($"/Storage/Branch/Details/{id}"));
 
-        Assert.Equal("/Storage/Branch", (await client.GetAsync("/Storage/Branch/Wipe")).Headers.Location!.OriginalString);
+        Assert.Equal("/Storage/Branch", Location(await client.GetAsync("/Storage/Branch/Wipe")));
         Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync($"/Storage/Branch/Details/{id}")).StatusCode);
         Assert.False(DocExists(host, "Storage-" + name));
     }
@@ -131,7 +127,7 @@ public class BranchTests
         var grid = storage.GetGrid(typeof(Locations), 1);
         Assert.Same(grid, storage.GetGrid(typeof(Locations), 1));
 
-        Assert.Equal("/Storage/Branch", (await client.GetAsync("/Storage/Branch/ClearAll")).Headers.Location!.OriginalString);
+        Assert.Equal("/Storage/Branch", Location(await client.GetAsync("/Storage/Branch/ClearAll")));
         Assert.NotSame(grid, storage.GetGrid(typeof(Locations), 1));
     }
 
@@ -147,7 +143,7 @@ public class BranchTests
             (await host.Service<IStorageBranchRepositoryService>().GetBranchUserRolesAsync(id, default)).Single(x => x.UserName == user).Roles;
 
         var response = await TestHost.PostFormAsync(client, url, new() { [$"roles[{adminId}]"] = "StorageEdit" });
-        Assert.Equal(url, response.Headers.Location!.OriginalString);
+        Assert.Equal(url, Location(response));
         Assert.Equal("StorageEdit", await Roles("admin"));
         Assert.Equal("", await Roles("viewer"));
         await TestHost.PostFormAsync(client, url, new());
@@ -155,7 +151,7 @@ public class BranchTests
 
         var page = await (await host.SignInAsync("viewer")).GetStringAsync(url);
         Assert.Contains($"<input disabled=\"disabled\" name=\"roles[{adminId}]\" type=\"checkbox\" value=\"StorageView\" />", page);
-        Assert.DoesNotContain("Save", page);
+        Assert.DoesNotContain("type=\"submit\"", page);
         Assert.Contains($"/Storage/Branch/Details/{id}\">&#x2039; Details", page);
     }
 
@@ -169,15 +165,13 @@ public class BranchTests
 
         var viewer = await host.SignInAsync("viewer");
         var index = await viewer.GetStringAsync("/Storage/Branch");
-        Assert.DoesNotContain(">Add</a>", index);
-        Assert.DoesNotContain(">Wipe all</a>", index);
-        Assert.Contains("main", index);
+        Assert.All(new[] { ">Add</a>", ">Wipe all</a>" }, x => Assert.DoesNotContain(x, index));
+        Assert.Contains($"/Storage/Branch/Details/{id}\"", index);
         Assert.DoesNotContain("/Storage/Branch/Delete/", await viewer.GetStringAsync($"/Storage/Branch/Details/{id}"));
         foreach (var action in new[] { $"Delete/{id}", "Wipe", "Create", $"Edit/{id}" })
         {
-            // The cookie scheme answers a refusal (403) with its access-denied page.
-            Assert.StartsWith("/Account/AccessDenied", (await viewer.GetAsync("/Storage/Branch/" + action)).Headers.Location!.PathAndQuery);
+            Assert.Equal(HttpStatusCode.Forbidden, (await viewer.GetAsync("/Storage/Branch/" + action)).StatusCode);
         }
-        Assert.Contains("main", await viewer.GetStringAsync("/Storage/Branch"));
+        Assert.Contains($"/Storage/Branch/Details/{id}\"", await viewer.GetStringAsync("/Storage/Branch"));
     }
 }

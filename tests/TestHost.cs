@@ -17,7 +17,14 @@ public sealed class TestHost : WebApplicationFactory<Program>
     private static readonly Lazy<string> GoogleUrl = new(StartGoogle);
     private readonly string _dir = Directory.CreateTempSubdirectory("storage-tests-").FullName;
 
+    private static GoogleStandIn.Store _googleStore;
+
     public static string Google => GoogleUrl.Value;
+
+    /// <summary>
+    /// The stand-in's store (started when needed), for tests that seed documents of their own.
+    /// </summary>
+    public static GoogleStandIn.Store GoogleStore => GoogleUrl.Value == null ? null : _googleStore;
 
     protected override void ConfigureWebHost(IWebHostBuilder builder)
     {
@@ -34,6 +41,7 @@ public sealed class TestHost : WebApplicationFactory<Program>
         var app = GoogleStandIn.Program.Build(["--urls=http://127.0.0.1:0",
             $"--Seed={Path.Combine(AppContext.BaseDirectory, "google-seed.json")}"]);
         app.StartAsync().GetAwaiter().GetResult();
+        _googleStore = app.Services.GetRequiredService<GoogleStandIn.Store>();
         var url = app.Urls.First() + "/";
         var keyFile = Path.Combine(AppContext.BaseDirectory, ".credentials", "google_credentials.json");
         File.WriteAllText(keyFile, Regex.Replace(File.ReadAllText(keyFile), "\"token_uri\": *\"[^\"]*\"", $"\"token_uri\": \"{url}token\""));

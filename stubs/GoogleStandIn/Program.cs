@@ -32,6 +32,9 @@ public static class Program
             builder.WebHost.UseUrls("http://127.0.0.1:5055");
         }
 
+        // Only this server's own lines and warnings by default; a more specific category under
+        // "Logging:LogLevel" (e.g. Microsoft.AspNetCore.Hosting) turns more on.
+        builder.Logging.AddFilter("Microsoft", LogLevel.Warning);
         var store = new Store();
         var seed = builder.Configuration["Seed"];
         if (!string.IsNullOrEmpty(seed))
@@ -46,6 +49,8 @@ public static class Program
         builder.Services.AddRequestDecompression();
 
         var app = builder.Build();
+        app.Lifetime.ApplicationStarted.Register(() =>
+            app.Logger.LogInformation("Google stand-in listening on {Urls}", string.Join(", ", app.Urls)));
         app.UseRequestDecompression();
         app.Use(async (context, next) =>
         {

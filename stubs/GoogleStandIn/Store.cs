@@ -151,7 +151,7 @@ public sealed class Store
 
             var copy = new DriveFile
             {
-                Id = NewId(source.Id.Length),
+                Id = NewId(source.MimeType == SpreadsheetType ? 44 : 33),
                 Name = Str(body, "name") ?? "Copy of " + source.Name,
                 MimeType = source.MimeType,
                 Description = Str(body, "description") ?? source.Description,
@@ -171,7 +171,7 @@ public sealed class Store
             var file = Find(id);
             var parents = file.Parents.Except(Split(removeParents).Select(Resolve)).ToList();
             parents.AddRange(CheckParents(Split(addParents).Select(Resolve).Except(parents).ToList()));
-            // Drive lets an item have one parent at most.
+            // Drive lets an item have one parent at most (CheckParents refuses two at once).
             if (parents.Count > 1 && parents.Count > file.Parents.Count)
             {
                 throw new ApiError(403, "Increasing the number of parents is not allowed.", "cannotAddParent", "PERMISSION_DENIED");
@@ -465,6 +465,11 @@ public sealed class Store
     private List<string> CheckParents(List<string> parents)
     {
         parents = parents.Select(Resolve).Distinct().ToList();
+        if (parents.Count > 1)
+        {
+            throw new ApiError(403, "Increasing the number of parents is not allowed.", "cannotAddParent", "PERMISSION_DENIED");
+        }
+
         var missing = parents.FirstOrDefault(p => p != RootId && !_files.ContainsKey(p));
         return missing == null ? parents : throw new ApiError(404, $"File not found: {missing}.", "notFound", "NOT_FOUND");
     }
