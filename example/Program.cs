@@ -1,3 +1,4 @@
+using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.AspNetCore.Identity.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore;
@@ -29,6 +30,8 @@ builder.Services.ConfigureApplicationCookie(o => o.Events.OnRedirectToAccessDeni
     context.Response.StatusCode = StatusCodes.Status403Forbidden;
     return Task.CompletedTask;
 });
+// Every page but the sign-in needs a signed-in user.
+builder.Services.AddAuthorization(o => o.FallbackPolicy = new AuthorizationPolicyBuilder().RequireAuthenticatedUser().Build());
 builder.Services.AddControllersWithViews();
 builder.Services.AddScoped<UserService>();
 builder.Services.AddSellerixStorage(builder.Configuration.GetConnectionString("Storage"), GameData.Grids);

@@ -72,6 +72,7 @@ public class HistoryTests
             ["SourceBranchId"] = mainId.ToString(), ["Name"] = name, ["Tags"] = name, ["BranchType"] = "Release",
             ["IsActive"] = "true"
         });
+        Assert.Equal(HttpStatusCode.Redirect, created.StatusCode);
         var branchId = int.Parse(created.Headers.Location!.OriginalString.Split('/').Last());
         var before = (await VersionsAsync(client, mainId))[0];
         await SaveRowAsync(client, mainId, 1, "Forest", "7");

@@ -1,3 +1,4 @@
+using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.AspNetCore.Mvc;
 using Sellerix.Authorization.Web.DAL.Models.Core;
@@ -7,6 +8,7 @@ namespace Sellerix.Storage.Example.Controllers;
 /// <summary>
 /// Sign-in stand-in: a plain user name and password form over Identity.
 /// </summary>
+[AllowAnonymous]
 public class AccountController(SignInManager<ApplicationUser> signInManager) : Controller
 {
     [HttpGet]

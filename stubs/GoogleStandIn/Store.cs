@@ -1,6 +1,6 @@
-// Stand-in for Google's Drive v3, Sheets v4 and OAuth token servers: the in-memory data behind
-// them (Drive files; for spreadsheets, sheets and cells) and the work each call does on it.
-using System.Security.Cryptography;
+// Stands in for the data behind Google's Drive v3 and Sheets v4: Drive files (name, parents,
+// description) and, for spreadsheets, their sheets' cells, kept in memory, with the work each call
+// of this project's clients does on them.
 using System.Text.Json;
 using System.Text.RegularExpressions;
 
@@ -11,45 +11,39 @@ public sealed class DriveFile
     public required string Id { get; init; }
     public required string Name { get; set; }
     public required string MimeType { get; init; }
-    public List<string> Parents { get; set; } = new();
+    public List<string> Parents { get; set; } = [];
     public string? Description { get; set; }
     public bool Trashed { get; set; }
 
-    /// <summary>Only for spreadsheets; never empty, like Google's.</summary>
-    public List<SheetData>? Sheets { get; set; }
+    /// <summary>Only for spreadsheets; never empty.</summary>
+    public List<SheetData>? Sheets { get; init; }
 }
 
 public sealed class SheetData
 {
+    public required string Title { get; init; }
     public int SheetId { get; init; }
-    public required string Title { get; set; }
-
-    /// <summary>Grid size; Google's default for a new sheet is 1000 rows by 26 columns.</summary>
-    public int RowCount { get; set; } = 1000;
-
-    public int ColumnCount { get; set; } = 26;
 
     /// <summary>Non-empty cells by (row, column), both 1-based.</summary>
     public Dictionary<(int Row, int Col), string> Cells { get; init; } = new();
-
-    public SheetData Clone() => new() { SheetId = SheetId, Title = Title, RowCount = RowCount, ColumnCount = ColumnCount, Cells = new(Cells) };
 }
 
 public sealed class Store
 {
-    public const string FolderType = "application/vnd.google-apps.folder";
     public const string SpreadsheetType = "application/vnd.google-apps.spreadsheet";
 
-    private const int Open = int.MaxValue;
-    private const string FileDefault = "kind,id,name,mimeType";
-    private const string ListDefault = "kind,incompleteSearch,files(kind,id,name,mimeType)";
-    private static readonly Regex CellRef = new(@"^([A-Za-z]*)(\d*)$");
+    /// <summary>The parent ("My Drive") of files made without parents.</summary>
+    public const string RootId = "root";
+
+    // One clause of a Drive query: name, mimeType or trashed "=" a value, or "'id' in parents".
+    private static readonly Regex Clause = new(
+        @"\G(?:\s*\band\b)?\s*(?:(\w+)\s*=\s*(?:'((?:[^'\\]|\\.)*)'|(\w+))|'((?:[^'\\]|\\.)*)'\s+in\s+parents)\s*");
+
+    // A1 ranges as the code writes them: "Title" (the whole sheet), "Title!A3:C3" or "Title!B2".
+    private static readonly Regex A1 = new(@"^(.+?)(?:!([A-Z]+)(\d+)(?::([A-Z]+)(\d+))?)?$");
 
     private readonly object _lock = new();
     private readonly Dictionary<string, DriveFile> _files = new();
-
-    /// <summary>Id of "My Drive", the parent of files created without parents; "root" is its alias.</summary>
-    public string RootId { get; } = "0A" + NewId(17);
 
     public IReadOnlyCollection<DriveFile> Files
     {
@@ -67,75 +61,48 @@ public sealed class Store
         {
             foreach (var entry in doc.RootElement.EnumerateArray())
             {
-                var sheets = new List<SheetData>();
-                foreach (var sheet in entry.GetProperty("sheets").EnumerateObject())
+                var sheets = entry.GetProperty("sheets").EnumerateObject().Select((sheet, i) => new SheetData
                 {
-                    var data = NewSheet(sheet.Name, sheets.Count == 0);
-                    var rows = sheet.Value.EnumerateArray().Select(r => r.EnumerateArray().ToList()).ToList();
-                    for (var r = 0; r < rows.Count; r++)
-                    for (var c = 0; c < rows[r].Count; c++)
-                    {
-                        SetCell(data, r + 1, c + 1, CellText(rows[r][c]));
-                    }
-
-                    sheets.Add(data);
-                }
-
-                var id = entry.TryGetProperty("id", out var given) ? given.GetString()! : NewId(44);
+                    Title = sheet.Name, SheetId = i,
+                    Cells = sheet.Value.EnumerateArray()
+                        .SelectMany((row, r) => row.EnumerateArray().Select((cell, c) => (Key: (r + 1, c + 1), Text: CellText(cell))))
+                        .Where(x => !string.IsNullOrEmpty(x.Text)).ToDictionary(x => x.Key, x => x.Text!)
+                }).ToList();
+                var id = entry.TryGetProperty("id", out var given) ? given.GetString()! : NewId();
                 _files[id] = new DriveFile
                 {
-                    Id = id, Name = entry.GetProperty("name").GetString()!, MimeType = SpreadsheetType,
-                    Parents = new() { RootId }, Sheets = sheets.Count > 0 ? sheets : new() { NewSheet("Sheet1", true) }
+                    Id = id, Name = entry.GetProperty("name").GetString()!, MimeType = SpreadsheetType, Parents = [RootId],
+                    Sheets = sheets.Count > 0 ? sheets : [new SheetData { Title = "Sheet1" }]
                 };
             }
         }
     }
 
-    // ---------------------------------------------------------------- Drive v3
+    // Drive v3.
 
     public object ListFiles(string? q, string? fields)
     {
-        var filter = ParseQuery(q);
+        var filter = ParseQuery(q ?? "");
         lock (_lock)
         {
-            var files = _files.Values.Where(filter).Select(f => (object)FileJson(f)).ToList();
-            var list = new Dictionary<string, object>
-            {
-                ["kind"] = "drive#fileList", ["incompleteSearch"] = false, ["files"] = files
-            };
-            return Select(list, fields, ListDefault);
+            return new { kind = "drive#fileList", files = _files.Values.Where(filter).Select(f => FileJson(f, fields)).ToList() };
         }
     }
 
     public object GetFile(string id, string? fields)
     {
-        lock (_lock)
-        {
-            if (Resolve(id) == RootId)
-            {
-                return Select(new Dictionary<string, object> { ["kind"] = "drive#file", ["id"] = RootId, ["name"] = "My Drive", ["mimeType"] = FolderType }, fields, FileDefault);
-            }
-
-            return Select(FileJson(Find(id)), fields, FileDefault);
-        }
+        lock (_lock) return FileJson(Find(id), fields);
     }
 
     public object CreateFile(JsonElement body, string? fields)
     {
         lock (_lock)
         {
-            var mime = Str(body, "mimeType") ?? "application/octet-stream";
-            var file = new DriveFile
+            return FileJson(Add(new DriveFile
             {
-                Id = NewId(mime == SpreadsheetType ? 44 : 33),
-                Name = Str(body, "name") ?? "Untitled",
-                MimeType = mime,
-                Description = Str(body, "description"),
-                Parents = CheckParents(StrList(body, "parents") ?? new() { RootId }),
-                Sheets = mime == SpreadsheetType ? new() { NewSheet("Sheet1", true) } : null
-            };
-            _files[file.Id] = file;
-            return Select(FileJson(file), fields, FileDefault);
+                Id = NewId(), Name = Str(body, "name") ?? "Untitled", MimeType = Str(body, "mimeType") ?? "application/octet-stream",
+                Description = Str(body, "description"), Parents = [RootId]
+            }), fields);
         }
     }
 
@@ -144,66 +111,35 @@ public sealed class Store
         lock (_lock)
         {
             var source = Find(id);
-            if (source.MimeType == FolderType)
+            return FileJson(Add(new DriveFile
             {
-                throw new ApiError(403, "This file cannot be copied by the user.", "cannotCopyFile", "PERMISSION_DENIED");
-            }
-
-            var copy = new DriveFile
-            {
-                Id = NewId(source.MimeType == SpreadsheetType ? 44 : 33),
-                Name = Str(body, "name") ?? "Copy of " + source.Name,
-                MimeType = source.MimeType,
+                Id = NewId(), Name = Str(body, "name") ?? "Copy of " + source.Name, MimeType = source.MimeType,
                 Description = Str(body, "description") ?? source.Description,
-                Parents = CheckParents(StrList(body, "parents") ?? source.Parents.ToList()),
-                Sheets = source.Sheets?.Select(s => s.Clone()).ToList()
-            };
-            _files[copy.Id] = copy;
-            return Select(FileJson(copy), fields, FileDefault);
+                Parents = source.Parents.ToList(),
+                Sheets = source.Sheets?.Select(s => new SheetData { Title = s.Title, SheetId = s.SheetId, Cells = new(s.Cells) }).ToList()
+            }), fields);
         }
     }
 
-    /// <summary>PATCH: name, description and trashed from the body; parents through the query.</summary>
+    /// <summary>PATCH: name and description from the body; parents moved through the query.</summary>
     public object UpdateFile(string id, JsonElement body, string? addParents, string? removeParents, string? fields)
     {
         lock (_lock)
         {
             var file = Find(id);
-            var parents = file.Parents.Except(Split(removeParents).Select(Resolve)).ToList();
-            parents.AddRange(CheckParents(Split(addParents).Select(Resolve).Except(parents).ToList()));
-            // Drive lets an item have one parent at most (CheckParents refuses two at once).
-            if (parents.Count > 1 && parents.Count > file.Parents.Count)
-            {
-                throw new ApiError(403, "Increasing the number of parents is not allowed.", "cannotAddParent", "PERMISSION_DENIED");
-            }
-
-            file.Parents = parents;
+            file.Parents = file.Parents.Except(Split(removeParents)).Concat(Split(addParents)).Distinct().ToList();
             file.Name = Str(body, "name") ?? file.Name;
             file.Description = Str(body, "description") ?? file.Description;
-            if (body.TryGetProperty("trashed", out var trashed) && trashed.ValueKind is JsonValueKind.True or JsonValueKind.False)
-            {
-                file.Trashed = trashed.GetBoolean();
-            }
-
-            return Select(FileJson(file), fields, FileDefault);
+            return FileJson(file, fields);
         }
     }
 
-    /// <summary>Deletes for good; a folder takes its contents with it.</summary>
     public void DeleteFile(string id)
     {
-        lock (_lock)
-        {
-            var file = Find(id);
-            _files.Remove(file.Id);
-            foreach (var child in _files.Values.Where(f => f.Parents.Contains(file.Id)).ToList())
-            {
-                DeleteFile(child.Id);
-            }
-        }
+        lock (_lock) _files.Remove(Find(id).Id);
     }
 
-    // ---------------------------------------------------------------- Sheets v4
+    // Sheets v4.
 
     public object GetSpreadsheet(string id)
     {
@@ -213,268 +149,120 @@ public sealed class Store
             return new
             {
                 spreadsheetId = file.Id,
-                properties = new { title = file.Name, locale = "en_US", timeZone = "Etc/GMT" },
-                sheets = file.Sheets!.Select((s, i) => new
-                {
-                    properties = new
-                    {
-                        sheetId = s.SheetId, title = s.Title, index = i, sheetType = "GRID",
-                        gridProperties = new { rowCount = s.RowCount, columnCount = s.ColumnCount }
-                    }
-                }),
-                spreadsheetUrl = $"https://docs.google.com/spreadsheets/d/{file.Id}/edit"
+                properties = new { title = file.Name },
+                sheets = file.Sheets!.Select((s, i) => new { properties = new { sheetId = s.SheetId, title = s.Title, index = i } })
             };
         }
     }
 
-    public object GetValues(string id, string range, string? majorDimension)
+    public object GetValues(string id, string range)
     {
-        lock (_lock)
-        {
-            return ReadRange(FindSpreadsheet(id), range, majorDimension);
-        }
+        lock (_lock) return Read(FindSpreadsheet(id), range);
     }
 
-    public object BatchGet(string id, string[] ranges, string? majorDimension)
+    public object BatchGet(string id, string[] ranges)
     {
         lock (_lock)
         {
             var file = FindSpreadsheet(id);
-            return new { spreadsheetId = file.Id, valueRanges = ranges.Length == 0 ? null : ranges.Select(r => ReadRange(file, r, majorDimension)).ToList() };
+            return new { spreadsheetId = file.Id, valueRanges = ranges.Select(r => Read(file, r)).ToList() };
         }
     }
 
     /// <summary>
-    /// Writes body.data[] ({range, majorDimension, values}) at the top-left of each range; values
-    /// reaching past a range's end fail the whole request. A null value leaves its cell as it was,
-    /// "" clears it. Cells outside the grid grow it.
+    /// Writes each of body.data[] ({range, values: rows of cells}) from its range's top-left cell.
+    /// A JSON null leaves its cell as it was, "" clears it.
     /// </summary>
     public object BatchUpdate(string id, JsonElement body)
     {
         lock (_lock)
         {
             var file = FindSpreadsheet(id);
-            var input = Str(body, "valueInputOption");
-            if (input is not ("RAW" or "USER_ENTERED"))
+            var count = 0;
+            foreach (var item in body.GetProperty("data").EnumerateArray())
             {
-                throw new ApiError(400, "Invalid valueInputOption: '" + input + "'; it must be RAW or USER_ENTERED.", "badRequest", "INVALID_ARGUMENT");
-            }
-
-            // Everything is checked before anything is written.
-            var writes = new List<(SheetData Sheet, int Row, int Col, string Text)>();
-            var responses = new List<Updated>();
-            var data = body.TryGetProperty("data", out var d) && d.ValueKind == JsonValueKind.Array ? d.EnumerateArray().ToList() : new();
-            foreach (var item in data)
-            {
-                var range = Str(item, "range") ?? throw new ApiError(400, "Missing range.", "badRequest", "INVALID_ARGUMENT");
-                var (sheet, r1, c1, r2, c2) = ParseRange(file, range);
-                var columns = Str(item, "majorDimension") == "COLUMNS";
-                var values = item.TryGetProperty("values", out var v) && v.ValueKind == JsonValueKind.Array ? v.EnumerateArray().ToList() : new();
-                int lastRow = 0, lastCol = 0, cells = 0;
-                for (var o = 0; o < values.Count; o++)
+                var (sheet, r1, c1, _, _) = ParseRange(file, Str(item, "range") ?? "");
+                foreach (var (row, r) in item.GetProperty("values").EnumerateArray().Select((x, i) => (x, i)))
+                foreach (var (cell, c) in row.EnumerateArray().Select((x, i) => (x, i)))
                 {
-                    var inner = values[o].ValueKind == JsonValueKind.Array ? values[o].EnumerateArray().ToList() : new();
-                    for (var i = 0; i < inner.Count; i++)
-                    {
-                        var (row, col) = columns ? (r1 + i, c1 + o) : (r1 + o, c1 + i);
-                        if (row > r2 || col > c2)
-                        {
-                            var where = row > r2 ? $"row [{row}]" : $"column [{ColumnName(col)}]";
-                            throw new ApiError(400, $"Requested writing within range [{range}], but tried writing to {where}", "badRequest", "INVALID_ARGUMENT");
-                        }
-
-                        var text = CellText(inner[i]);
-                        if (text is null) continue;
-                        writes.Add((sheet, row, col, text));
-                        (lastRow, lastCol, cells) = (Math.Max(lastRow, row), Math.Max(lastCol, col), cells + 1);
-                    }
-                }
-
-                if (cells > 0)
-                {
-                    responses.Add(new Updated(file.Id, FormatRange(sheet, r1, c1, lastRow, lastCol),
-                        lastRow - r1 + 1, lastCol - c1 + 1, cells) { Sheet = sheet });
+                    var text = CellText(cell);
+                    if (text == "") sheet.Cells.Remove((r1 + r, c1 + c));
+                    else if (text != null) sheet.Cells[(r1 + r, c1 + c)] = text;
+                    count += text == null ? 0 : 1;
                 }
             }
 
-            foreach (var (sheet, row, col, text) in writes)
-            {
-                SetCell(sheet, row, col, text);
-            }
-
-            return new
-            {
-                spreadsheetId = file.Id,
-                totalUpdatedRows = responses.Sum(r => r.UpdatedRows),
-                totalUpdatedColumns = responses.Sum(r => r.UpdatedColumns),
-                totalUpdatedCells = responses.Sum(r => r.UpdatedCells),
-                totalUpdatedSheets = responses.Select(r => r.Sheet).Distinct().Count(),
-                responses
-            };
+            return new { spreadsheetId = file.Id, totalUpdatedCells = count };
         }
-    }
-
-    private sealed record Updated(string SpreadsheetId, string UpdatedRange, int UpdatedRows, int UpdatedColumns, int UpdatedCells)
-    {
-        [System.Text.Json.Serialization.JsonIgnore] public SheetData? Sheet { get; init; }
     }
 
     /// <summary>
-    /// A ValueRange like Google's: the range clipped to the grid ("Title" reads the whole grid,
-    /// e.g. "Title!A1:Z1000"), cells as text, trailing empty cells and rows left out, no "values"
-    /// when nothing is there.
+    /// A ValueRange like Google's: cells as text, rows without their trailing empty cells, trailing
+    /// empty rows left out, no "values" when nothing is there.
     /// </summary>
-    private static object ReadRange(DriveFile file, string range, string? majorDimension)
+    private static object Read(DriveFile file, string range)
     {
         var (sheet, r1, c1, r2, c2) = ParseRange(file, range);
-        (r2, c2) = (Math.Min(r2, sheet.RowCount), Math.Min(c2, sheet.ColumnCount));
-        var columns = majorDimension == "COLUMNS";
-        var (o1, o2, i1, i2) = columns ? (c1, c2, r1, r2) : (r1, r2, c1, c2);
-        var lines = new List<List<string>>();
-        for (var o = o1; o <= o2; o++)
-        {
-            var line = new List<string>();
-            for (var i = i1; i <= i2; i++)
-            {
-                line.Add(sheet.Cells.GetValueOrDefault(columns ? (i, o) : (o, i), ""));
-            }
-
-            while (line.Count > 0 && line[^1] == "") line.RemoveAt(line.Count - 1);
-            lines.Add(line);
-        }
-
-        while (lines.Count > 0 && lines[^1].Count == 0) lines.RemoveAt(lines.Count - 1);
+        var values = TrimEnd(Enumerable.Range(r1, r2 - r1 + 1).Select(r =>
+            TrimEnd(Enumerable.Range(c1, c2 - c1 + 1).Select(c => sheet.Cells.GetValueOrDefault((r, c), "")).ToList(), x => x == "")).ToList(), x => x.Count == 0);
         return new
         {
-            range = FormatRange(sheet, r1, c1, r2, c2),
-            majorDimension = columns ? "COLUMNS" : "ROWS",
-            values = lines.Count > 0 ? lines : null
+            range = range.Contains('!') ? range : sheet.Title + "!A1:Z1000",
+            majorDimension = "ROWS",
+            values = values.Count > 0 ? values : null
         };
     }
 
     /// <summary>
-    /// A1 notation: "Title" (whole sheet), "Title!A3:D3", "Title!A:C", "Title!2:5", "Title!B2",
-    /// "'Quoted title'!A1:B2"; without "Title!" the first sheet. Open ends are <see cref="Open"/>.
+    /// The sheet and the 1-based corners of an A1 range; a whole sheet is Google's default grid of
+    /// 1000 rows by 26 columns.
     /// </summary>
     private static (SheetData Sheet, int R1, int C1, int R2, int C2) ParseRange(DriveFile file, string range)
     {
-        var sheets = file.Sheets!;
-        var whole = sheets.FirstOrDefault(s => string.Equals(s.Title, range, StringComparison.OrdinalIgnoreCase))
-                    ?? sheets.FirstOrDefault(s => string.Equals("'" + s.Title.Replace("'", "''") + "'", range, StringComparison.OrdinalIgnoreCase));
-        if (whole != null)
+        var m = A1.Match(range);
+        var sheet = file.Sheets!.FirstOrDefault(s => string.Equals(s.Title, m.Groups[1].Value, StringComparison.OrdinalIgnoreCase))
+                    ?? throw new ApiError(400, "Unable to parse range: " + range);
+        if (!m.Groups[2].Success)
         {
-            return (whole, 1, 1, Open, Open);
+            return (sheet, 1, 1, 1000, 26);
         }
 
-        var bang = range.LastIndexOf('!');
-        var sheet = sheets[0];
-        if (bang >= 0)
-        {
-            var title = range[..bang];
-            if (title.Length > 1 && title[0] == '\'' && title[^1] == '\'') title = title[1..^1].Replace("''", "'");
-            sheet = sheets.FirstOrDefault(s => string.Equals(s.Title, title, StringComparison.OrdinalIgnoreCase))!;
-        }
-
-        var parts = range[(bang + 1)..].Split(':');
-        var first = CellRef.Match(parts[0]);
-        var last = parts.Length == 2 ? CellRef.Match(parts[1]) : first;
-        if (sheet == null || parts.Length > 2 || !first.Success || !last.Success || parts.Any(p => p.Length == 0)
-            || first.Groups[2].Value.StartsWith('0') || last.Groups[2].Value.StartsWith('0'))
-        {
-            throw new ApiError(400, "Unable to parse range: " + range, "badRequest", "INVALID_ARGUMENT");
-        }
-
-        int Col(Match m, int none) => m.Groups[1].Value.Length == 0 ? none : ColumnNumber(m.Groups[1].Value);
-        int Row(Match m, int none) => m.Groups[2].Value.Length == 0 ? none : int.Parse(m.Groups[2].Value);
-        int r1 = Row(first, 1), c1 = Col(first, 1), r2 = Row(last, Open), c2 = Col(last, Open);
-        return (sheet, Math.Min(r1, r2), Math.Min(c1, c2), Math.Max(r1, r2), Math.Max(c1, c2));
+        int r1 = int.Parse(m.Groups[3].Value), c1 = ColumnNumber(m.Groups[2].Value);
+        return m.Groups[4].Success
+            ? (sheet, r1, c1, int.Parse(m.Groups[5].Value), ColumnNumber(m.Groups[4].Value))
+            : (sheet, r1, c1, r1, c1);
     }
 
-    private static string FormatRange(SheetData sheet, int r1, int c1, int r2, int c2)
+    private static List<T> TrimEnd<T>(List<T> list, Func<T, bool> empty)
     {
-        // Titles other than plain words, or that read like a cell ("AB12"), are quoted.
-        var title = Regex.IsMatch(sheet.Title, "^[A-Za-z_][A-Za-z0-9_]*$") && !Regex.IsMatch(sheet.Title, "^[A-Za-z]{1,3}[0-9]+$")
-            ? sheet.Title
-            : "'" + sheet.Title.Replace("'", "''") + "'";
-        var start = ColumnName(c1) + r1;
-        var end = ColumnName(c2) + r2;
-        return title + "!" + (start == end ? start : start + ":" + end);
+        while (list.Count > 0 && empty(list[^1])) list.RemoveAt(list.Count - 1);
+        return list;
     }
 
-    public static int ColumnNumber(string letters) =>
-        letters.ToUpperInvariant().Aggregate(0, (n, ch) => n * 26 + ch - 'A' + 1);
+    private static int ColumnNumber(string letters) => letters.Aggregate(0, (n, ch) => n * 26 + ch - 'A' + 1);
 
-    public static string ColumnName(int number)
-    {
-        var name = "";
-        for (; number > 0; number = (number - 1) / 26)
-        {
-            name = (char)('A' + (number - 1) % 26) + name;
-        }
-
-        return name;
-    }
-
-    private static void SetCell(SheetData sheet, int row, int col, string? text)
-    {
-        if (string.IsNullOrEmpty(text))
-        {
-            sheet.Cells.Remove((row, col));
-            return;
-        }
-
-        sheet.Cells[(row, col)] = text;
-        sheet.RowCount = Math.Max(sheet.RowCount, row);
-        sheet.ColumnCount = Math.Max(sheet.ColumnCount, col);
-    }
-
-    /// <summary>A cell as Google shows it: text; null for a JSON null (a write that skips the cell).</summary>
+    /// <summary>A cell as Google shows it: text; null for a JSON null.</summary>
     private static string? CellText(JsonElement value) => value.ValueKind switch
     {
         JsonValueKind.String => value.GetString(),
-        JsonValueKind.Number => value.GetRawText(),
         JsonValueKind.True => "TRUE",
         JsonValueKind.False => "FALSE",
         JsonValueKind.Null => null,
-        _ => throw new ApiError(400, "Invalid value: " + value.GetRawText(), "badRequest", "INVALID_ARGUMENT")
+        _ => value.GetRawText()
     };
 
-    private SheetData NewSheet(string title, bool first) =>
-        new() { Title = title, SheetId = first ? 0 : RandomNumberGenerator.GetInt32(1, int.MaxValue) };
+    private DriveFile Add(DriveFile file) => _files[file.Id] = file;
 
-    // ---------------------------------------------------------------- Drive helpers
+    private DriveFile Find(string id) => _files.GetValueOrDefault(id) ?? throw new ApiError(404, $"File not found: {id}.");
 
-    private DriveFile Find(string id) =>
-        _files.GetValueOrDefault(Resolve(id))
-        ?? throw new ApiError(404, $"File not found: {id}.", "notFound", "NOT_FOUND");
+    private DriveFile FindSpreadsheet(string id) =>
+        Find(id) is { Sheets: not null } file ? file : throw new ApiError(400, "This operation is not supported for this document");
 
-    private DriveFile FindSpreadsheet(string id)
-    {
-        if (!_files.TryGetValue(id, out var file))
-        {
-            throw new ApiError(404, "Requested entity was not found.", "notFound", "NOT_FOUND");
-        }
-
-        return file.Sheets != null
-            ? file
-            : throw new ApiError(400, "This operation is not supported for this document", "failedPrecondition", "FAILED_PRECONDITION");
-    }
-
-    private string Resolve(string id) => id == "root" ? RootId : id;
-
-    private List<string> CheckParents(List<string> parents)
-    {
-        parents = parents.Select(Resolve).Distinct().ToList();
-        if (parents.Count > 1)
-        {
-            throw new ApiError(403, "Increasing the number of parents is not allowed.", "cannotAddParent", "PERMISSION_DENIED");
-        }
-
-        var missing = parents.FirstOrDefault(p => p != RootId && !_files.ContainsKey(p));
-        return missing == null ? parents : throw new ApiError(404, $"File not found: {missing}.", "notFound", "NOT_FOUND");
-    }
-
-    private static Dictionary<string, object> FileJson(DriveFile f)
+    /// <summary>
+    /// Drive's partial response, simplified: the file's keys named anywhere in "fields" (e.g.
+    /// "files(id, name, parents)"), all for "*"; without it, Drive's default keys.
+    /// </summary>
+    private static Dictionary<string, object> FileJson(DriveFile f, string? fields)
     {
         var json = new Dictionary<string, object>
         {
@@ -482,57 +270,34 @@ public sealed class Store
             ["parents"] = f.Parents.ToList(), ["trashed"] = f.Trashed
         };
         if (f.Description != null) json["description"] = f.Description;
-        return json;
+        if (fields?.Contains('*') == true) return json;
+        var wanted = Regex.Matches(string.IsNullOrWhiteSpace(fields) ? "kind,id,name,mimeType" : fields, @"\w+").Select(m => m.Value).ToHashSet();
+        return json.Where(kv => wanted.Contains(kv.Key)).ToDictionary();
     }
 
     /// <summary>
-    /// The Drive "q" filter: clauses joined by "and", each one of name/mimeType (= or != '...'),
-    /// trashed (= or != true/false) and '...' in parents. Anything else is refused, as Drive
-    /// refuses what it can't parse.
+    /// The Drive "q" filter: clauses joined by "and", each name, mimeType or trashed "=" a value,
+    /// or "'id' in parents"; anything else is refused.
     /// </summary>
-    private Func<DriveFile, bool> ParseQuery(string? q)
+    private static Func<DriveFile, bool> ParseQuery(string q)
     {
-        var tokens = Regex.Matches(q ?? "", @"\s*('(?:[^'\\]|\\.)*'|!=|=|[A-Za-z]+|\S)")
-            .Select(m => m.Groups[1].Value).ToList();
         var tests = new List<Func<DriveFile, bool>>();
-        for (var i = 0; i < tokens.Count; i += 4)
+        var end = 0;
+        for (var m = Clause.Match(q); m.Success; m = m.NextMatch())
         {
-            var clause = tokens.Skip(i).Take(3).ToArray();
-            if (clause.Length < 3 || (i + 3 < tokens.Count && !tokens[i + 3].Equals("and", StringComparison.OrdinalIgnoreCase)))
+            end = m.Index + m.Length;
+            var value = m.Groups[3].Success ? m.Groups[3].Value : Regex.Replace(m.Groups[m.Groups[4].Success ? 4 : 2].Value, @"\\(.)", "$1");
+            tests.Add(m.Groups[4].Success ? f => f.Parents.Contains(value) : m.Groups[1].Value switch
             {
-                throw BadQuery();
-            }
-
-            tests.Add(Clause(clause[0], clause[1], clause[2]));
+                "name" => f => f.Name == value,
+                "mimeType" => f => f.MimeType == value,
+                "trashed" => f => f.Trashed == (value == "true"),
+                _ => throw new ApiError(400, "Invalid Value")
+            });
         }
 
-        return f => tests.All(t => t(f));
+        return end == q.Length ? f => tests.All(t => t(f)) : throw new ApiError(400, "Invalid Value");
     }
-
-    private Func<DriveFile, bool> Clause(string left, string op, string right)
-    {
-        string? Literal(string token) => token.Length >= 2 && token[0] == '\''
-            ? Regex.Replace(token[1..^1], @"\\(.)", "$1")
-            : null;
-
-        if (Literal(left) is { } parent && op == "in" && right == "parents")
-        {
-            var id = Resolve(parent);
-            return f => f.Parents.Contains(id);
-        }
-
-        var negate = op == "!=" ? true : op == "=" ? false : throw BadQuery();
-        Func<DriveFile, bool> test = left switch
-        {
-            "name" when Literal(right) is { } name => f => f.Name == name,
-            "mimeType" when Literal(right) is { } mime => f => f.MimeType == mime,
-            "trashed" when right is "true" or "false" => f => f.Trashed == (right == "true"),
-            _ => throw BadQuery()
-        };
-        return f => test(f) != negate;
-    }
-
-    private static ApiError BadQuery() => new(400, "Invalid Value", "invalid", "INVALID_ARGUMENT");
 
     private static List<string> Split(string? list) =>
         (list ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries).ToList();
@@ -540,55 +305,5 @@ public sealed class Store
     private static string? Str(JsonElement body, string name) =>
         body.ValueKind == JsonValueKind.Object && body.TryGetProperty(name, out var v) && v.ValueKind == JsonValueKind.String ? v.GetString() : null;
 
-    private static List<string>? StrList(JsonElement body, string name) =>
-        body.ValueKind == JsonValueKind.Object && body.TryGetProperty(name, out var v) && v.ValueKind == JsonValueKind.Array
-            ? v.EnumerateArray().Select(x => x.GetString()!).ToList()
-            : null;
-
-    /// <summary>
-    /// Drive's partial response: "fields" like "files(id,name),nextPageToken", "id,parents" or
-    /// "*"; without it, Drive's defaults (no parents, no description).
-    /// </summary>
-    private static object Select(Dictionary<string, object> json, string? fields, string defaults)
-    {
-        var pos = 0;
-        var text = string.IsNullOrWhiteSpace(fields) ? defaults : fields.Replace(" ", "");
-        return Project(json, ParseFields(text, ref pos));
-    }
-
-    private static Dictionary<string, object?> ParseFields(string text, ref int pos)
-    {
-        var selection = new Dictionary<string, object?>();
-        while (pos < text.Length && text[pos] != ')')
-        {
-            var start = pos;
-            while (pos < text.Length && text[pos] is not (',' or '(' or ')')) pos++;
-            var path = text[start..pos].Split('/');
-            object? sub = null;
-            if (pos < text.Length && text[pos] == '(')
-            {
-                pos++;
-                sub = ParseFields(text, ref pos);
-                pos++;
-            }
-
-            for (var i = path.Length - 1; i > 0; i--) sub = new Dictionary<string, object?> { [path[i]] = sub };
-            selection[path[0]] = sub;
-            if (pos < text.Length && text[pos] == ',') pos++;
-        }
-
-        return selection;
-    }
-
-    private static object Project(object value, Dictionary<string, object?>? selection) => value switch
-    {
-        _ when selection == null || selection.ContainsKey("*") => value,
-        Dictionary<string, object> dict => dict.Where(kv => selection.ContainsKey(kv.Key))
-            .ToDictionary(kv => kv.Key, kv => Project(kv.Value, (Dictionary<string, object?>?)selection[kv.Key])),
-        List<object> list => list.Select(x => Project(x, selection)).ToList(),
-        _ => value
-    };
-
-    private static string NewId(int length) =>
-        RandomNumberGenerator.GetString("ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz0123456789-_", length);
+    private static string NewId() => Guid.NewGuid().ToString("N");
 }

@@ -214,7 +214,7 @@ namespace Sellerix.Storage.Web.Area.Areas.Storage.Controllers
             var item = _storageInstanceWithContextHelper.GetStorageItem(key, pair.Version, pair.Bytes);
             return item switch
             {
-                GridStorageItem grid => $"{grid.Count} rows: {string.Join(", ", grid.BaseInnerKeys.Order())}",
+                GridStorageItem grid => $"Rows ({grid.Count}): {string.Join(", ", grid.BaseInnerKeys.Order())}",
                 BaseStorageItem row => string.Join(", ",
                     row.Data.Select((x, i) => $"{row.Descriptions[i]}: {row.BaseDataTypes[i].ToViewString(x)}")),
                 _ => ""

@@ -255,7 +255,7 @@ internal class BranchService : IBranchService
     private DriveFile FindFile(string name, string mimeType = null)
     {
         var request = _driveService.Files.List();
-        request.Q = $"name = '{name.Replace("'", "\\'")}' and trashed = false"
+        request.Q = $"name = '{name.Replace("\\", "\\\\").Replace("'", "\\'")}' and trashed = false"
                     + (mimeType == null ? "" : $" and mimeType = '{mimeType}'");
         request.Fields = "files(id, name, parents)";
         return request.Execute().Files.FirstOrDefault();
