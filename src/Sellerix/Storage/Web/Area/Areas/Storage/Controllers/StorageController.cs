@@ -16,6 +16,7 @@ using Sellerix.Storage.DAL;
 using Sellerix.Storage.DAL.Repository;
 using Sellerix.Storage.Interfaces;
 using Sellerix.Storage.Items;
+using Sellerix.Extensions;
 using Sellerix.Storage.Items.Attributes;
 using Sellerix.Storage.Items.Grids;
 using Sellerix.Storage.Web.Area.Areas.Storage.DAL;
@@ -92,11 +93,10 @@ namespace Sellerix.Storage.Web.Area.Areas.Storage.Controllers
             var columns = _storageItemMetadata.GetDescriptions(grid.ValueType).ToArray();
             var dataTypes = _storageItemMetadata.GetBaseDataTypes(grid.ValueType);
             // Per column: the related grid's display values by inner key, or null for a plain column.
-            var related = grid.ValueType.GetProperties(BindingFlags.Public | BindingFlags.Instance)
-                .Select(x => (Data: x.GetCustomAttribute<DataAttribute>(), Related: x.GetCustomAttribute<RelatedGridAttribute>()))
-                .Where(x => x.Data != null).OrderBy(x => x.Data.Index)
-                .Select(x => x.Related == null ? null
-                    : _storageInstanceWithContextHelper.GetViewValuesFromRelatedGrid(x.Related, branchVersion, isDetailed: false))
+            var related = grid.ValueType.GetCachedProperties<DataAttribute>(list => list.OrderBy(x => x.AttributeT.Index).ToList())
+                .Select(x => x.PropertyInfo.GetCustomAttribute<RelatedGridAttribute>())
+                .Select(x => x == null ? null
+                    : _storageInstanceWithContextHelper.GetViewValuesFromRelatedGrid(x, branchVersion, isDetailed: false))
                 .ToArray();
 
             var rows = grid.BaseValues.Values.Cast<GridRowStorageItem>()
@@ -114,7 +114,11 @@ namespace Sellerix.Storage.Web.Area.Areas.Storage.Controllers
             return View(new StorageGridModel
             {
                 BranchId = _storageContext.BranchId,
-                LastVersionManager = await GetLastVersionAsync(key, cancellationToken),
+                LastVersionManager = (await _branchService.GetStorageItemsAsync(UserManager, _storageContext.BranchId, cancellationToken))
+                    .Where(x => x.Key == key).Select(x => new StorageVersionManagerModel
+                    {
+                        BranchId = _storageContext.BranchId, Version = x.Version, UserName = x.UserName, CreatedAt = x.UpdatedAt
+                    }).Single(),
                 GridKey = key,
                 GridName = _storageKeyTypes.GetStorageKeyTypeStr(key),
                 ColumnInfo = infos.Count == 0 ? []
@@ -261,30 +265,6 @@ namespace Sellerix.Storage.Web.Area.Areas.Storage.Controllers
             ViewBag.BranchId = branch.Id;
             ViewBag.BranchName = branch.Name;
             return true;
-        }
-
-        /// <summary>
-        /// The grid's last change on the current branch: the newest version holding the grid's pair.
-        /// </summary>
-        private async Task<StorageVersionManagerModel> GetLastVersionAsync(byte key, CancellationToken cancellationToken)
-        {
-            var result = new StorageVersionManagerModel { BranchId = _storageContext.BranchId };
-            var versions = await _storagePairRepository.GetAvailableVersionsAsync(_storageContext.BranchVersion,
-                cancellationToken);
-            var last = await _storagePairRepository.Query(key: key).Where(x => versions.Contains(x.Version))
-                .MaxAsync(x => (int?)x.Version, cancellationToken);
-            var version = last == null ? null
-                : await _db.StorageVersions.AsNoTracking().FirstOrDefaultAsync(x => x.Version == last, cancellationToken);
-            if (version != null)
-            {
-                var userNames = await UserManager.GetUserNamesAsync([version.UserId], cancellationToken);
-                result.Version = version.Version;
-                result.UserName = userNames.GetValueOrDefault(version.UserId.ToString());
-                result.CreatedAt = version.CreatedAt;
-                result.Reason = version.Reason;
-            }
-
-            return result;
         }
 
         /// <summary>
