@@ -136,8 +136,16 @@ public class StorageLocalizationDocSheetServices
     private void CreateSheets(string localizationSpreadsheetFileId, Dictionary<byte , string> localizeStorageKeys, int storageVersion, Spreadsheet localizeSpreadSheet)
     {
         var docHeaders = GetLocalizationDocHeaders();
-        CreateNewLocalizeSheets(localizationSpreadsheetFileId, localizeStorageKeys.Values, 1, docHeaders);
-        Task.Delay(1000);
+        // Only titles the document lacks are added, each tall enough for its grid's rows: one per
+        // item per localized column.
+        var newSheetKeys = localizeStorageKeys.Where(x => localizeSpreadSheet.Sheets.All(s => s.Properties.Title != x.Value)).ToList();
+        if (newSheetKeys.Any())
+            CreateNewLocalizeSheets(localizationSpreadsheetFileId, newSheetKeys.Select(x => x.Value), newSheetKeys.Max(x =>
+            {
+                var gridStorageItem = _storageInstanceWithContextHelper.TryGetGridStorageItem(x.Key);
+                return gridStorageItem.BaseValues.Count() * _storageItemMetadata.GetBaseDataTypes(gridStorageItem.ValueType).Count(t => t is LocalizedDictionaryDataType);
+            }), docHeaders);
+        Task.Delay(1000).Wait();
 
         var dataToAdd = new List<ValueRange>();
         foreach (var (storageContextInnerGridKey, sheetTitle) in localizeStorageKeys)
@@ -219,7 +227,7 @@ public class StorageLocalizationDocSheetServices
         var spreadSheetRequest = new BatchUpdateSpreadsheetRequest { Requests = requests };
         _sheetsService.Spreadsheets.BatchUpdate(spreadSheetRequest, localizeSpreadSheet.SpreadsheetId)
             .Execute();
-        Task.Delay(1000);
+        Task.Delay(1000).Wait();
     }
 
     /// <summary>
@@ -264,7 +272,7 @@ public class StorageLocalizationDocSheetServices
         var spreadSheetRequest = new BatchUpdateSpreadsheetRequest { Requests = requests };
         _sheetsService.Spreadsheets.BatchUpdate(spreadSheetRequest, spreadsheetId)
             .Execute();
-        Task.Delay(2000);
+        Task.Delay(2000).Wait();
         var batchUpdateValuesRequest = new BatchUpdateValuesRequest
         {
             Data = valueRangeList,
@@ -409,7 +417,7 @@ public class StorageLocalizationDocSheetServices
     /// </summary>
     public (ValueRange formulaValues, ValueRange dataValues) AddLocalizationRow(string sheetTitle, int columnIndex, GridStorageItem gridStorageItem, string description, int localizedStartRow)
     {
-        var excelStartRow = 2;
+        var excelStartRow = 3;
         var excelEndRow = localizedStartRow;
         var gridPrimaryKeyLength = gridStorageItem.GridSK.GridPrimaryKeyLength;
         var excelColumnName = _googleSheetService.GetExcelColumnName(columnIndex + gridPrimaryKeyLength + 1);
@@ -504,7 +512,7 @@ public class StorageLocalizationDocSheetServices
     {
         return new Google.Apis.Sheets.v4.Data.Request
         {
-            UpdateCells = new UpdateCellsRequest
+            RepeatCell = new RepeatCellRequest
             {
                 Range = new GridRange
                 {
@@ -514,20 +522,11 @@ public class StorageLocalizationDocSheetServices
                     StartColumnIndex = startColumn - 1,
                     EndColumnIndex = endColumn - 1
                 },
-                Rows = new List<RowData>
+                Cell = new CellData
                 {
-                    new RowData
+                    UserEnteredFormat = new CellFormat
                     {
-                        Values = new List<CellData>
-                        {
-                            new CellData
-                            {
-                                UserEnteredFormat = new CellFormat
-                                {
-                                    BackgroundColor = color
-                                }
-                            }
-                        }
+                        BackgroundColor = color
                     }
                 },
                 Fields = "UserEnteredFormat(BackgroundColor)"
@@ -670,7 +669,14 @@ public class StorageLocalizationDocSheetServices
         var storageDocName = _storageConfigs.CurrentValue.StorageDocName + "-" + branchName;
         var localizationDocName = _storageConfigs.CurrentValue.LocalizationDocName + "-" + branchName;
         
-        var files = (await _driveService.Files.List().ExecuteAsync(cancellationToken)).Files;
+        var files = new List<Google.Apis.Drive.v3.Data.File>();
+        var listRequest = _driveService.Files.List();
+        do
+        {
+            var fileList = await listRequest.ExecuteAsync(cancellationToken);
+            files.AddRange(fileList.Files);
+            listRequest.PageToken = fileList.NextPageToken;
+        } while (listRequest.PageToken != null);
 
         var localizationSpreadsheet = files.FirstOrDefault(x => x.Name.Equals(localizationDocName));
         var storageSpreadsheet = files.FirstOrDefault(x => x.Name.Equals(storageDocName));
@@ -702,7 +708,7 @@ public class StorageLocalizationDocSheetServices
                     {
                         MajorDimension = "ROWS",
                         Range = $"{StorageSheetsHelper.StorageConfigSheetName}!B1:B1",
-                        Values = new List<IList<object>> {new List<object> {$"\"{storageSpreadsheetLink}\""}}
+                        Values = new List<IList<object>> {new List<object> {storageSpreadsheetLink}}
                     }
                 },
                 ValueInputOption = "USER_ENTERED"
@@ -749,7 +755,7 @@ public class StorageLocalizationDocSheetServices
                 {
                     MajorDimension = "ROWS",
                     Range = range,
-                    Values = new List<IList<object>> {new List<object> {"StorageConfigLink", $"\"{storageSpreadsheetLink}\""}}
+                    Values = new List<IList<object>> {new List<object> {"StorageConfigLink", storageSpreadsheetLink}}
                 }
             }, 
             ValueInputOption = "USER_ENTERED"
