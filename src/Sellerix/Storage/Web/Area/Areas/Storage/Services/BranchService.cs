@@ -31,11 +31,12 @@ internal class BranchService : IBranchService
     private readonly IApplicationUserBranchRolesService _applicationUserBranchRolesService;
     private readonly IOptionsMonitor<CustomStorageConfigs> _configs;
     private readonly DriveService _driveService;
+    private readonly GoogleSheetService _googleSheetService;
 
     public BranchService(StorageDbContext db, IStoragePairRepository storagePairRepository,
         IStorageHelper storageHelper, IStorageKeyTypes storageKeys,
         IApplicationUserBranchRolesService applicationUserBranchRolesService,
-        IOptionsMonitor<CustomStorageConfigs> configs, DriveService driveService)
+        IOptionsMonitor<CustomStorageConfigs> configs, DriveService driveService, GoogleSheetService googleSheetService)
     {
         _db = db;
         _storagePairRepository = storagePairRepository;
@@ -44,6 +45,7 @@ internal class BranchService : IBranchService
         _applicationUserBranchRolesService = applicationUserBranchRolesService;
         _configs = configs;
         _driveService = driveService;
+        _googleSheetService = googleSheetService;
     }
 
     private IQueryable<Branch> LiveBranches => _db.Branches.Where(x => x.DeletedTimestamp == null);
@@ -203,7 +205,7 @@ internal class BranchService : IBranchService
     private void CopyDoc(string docName, string branchName, string parentBranchName, string envName)
     {
         var parentDocName = GetBranchDocName(docName, parentBranchName);
-        var parentDoc = FindFile(parentDocName) ?? throw new Exception($"Can't find Google doc '{parentDocName}'");
+        var parentDoc = _googleSheetService.FindFile(parentDocName) ?? throw new Exception($"Can't find Google doc '{parentDocName}'");
         var copy = new DriveFile { Name = GetBranchDocName(docName, branchName), Description = envName };
         _driveService.Files.Copy(copy, parentDoc.Id).Execute();
     }
@@ -212,7 +214,7 @@ internal class BranchService : IBranchService
     {
         foreach (var docName in DocNames)
         {
-            var file = FindFile(GetBranchDocName(docName, oldName));
+            var file = _googleSheetService.FindFile(GetBranchDocName(docName, oldName));
             if (file != null)
             {
                 _driveService.Files.Update(new DriveFile { Name = GetBranchDocName(docName, newName) }, file.Id).Execute();
@@ -225,11 +227,11 @@ internal class BranchService : IBranchService
     /// </summary>
     public void ArchiveBranchGoogleDoc(string branchName)
     {
-        var archive = FindFile(ArchiveFolderName, FolderMimeType)
+        var archive = _googleSheetService.FindFile(ArchiveFolderName, FolderMimeType)
                       ?? _driveService.Files.Create(new DriveFile { Name = ArchiveFolderName, MimeType = FolderMimeType }).Execute();
         foreach (var docName in DocNames)
         {
-            var file = FindFile(GetBranchDocName(docName, branchName));
+            var file = _googleSheetService.FindFile(GetBranchDocName(docName, branchName));
             if (file != null)
             {
                 var request = _driveService.Files.Update(new DriveFile(), file.Id);
@@ -244,21 +246,12 @@ internal class BranchService : IBranchService
     {
         foreach (var docName in DocNames)
         {
-            var file = FindFile(GetBranchDocName(docName, branchName));
+            var file = _googleSheetService.FindFile(GetBranchDocName(docName, branchName));
             if (file != null)
             {
                 _driveService.Files.Delete(file.Id).Execute();
             }
         }
-    }
-
-    private DriveFile FindFile(string name, string mimeType = null)
-    {
-        var request = _driveService.Files.List();
-        request.Q = $"name = '{name.Replace("\\", "\\\\").Replace("'", "\\'")}' and trashed = false"
-                    + (mimeType == null ? "" : $" and mimeType = '{mimeType}'");
-        request.Fields = "files(id, name, parents)";
-        return request.Execute().Files.FirstOrDefault();
     }
 
     /// <summary>

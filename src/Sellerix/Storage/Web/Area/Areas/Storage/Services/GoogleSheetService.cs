@@ -1,6 +1,7 @@
 using Google.Apis.Drive.v3;
 using Google.Apis.Sheets.v4;
 using Google.Apis.Sheets.v4.Data;
+using DriveFile = Google.Apis.Drive.v3.Data.File;
 
 namespace Sellerix.Storage.Web.Area.Areas.Storage.Services;
 
@@ -26,12 +27,7 @@ public class GoogleSheetService
     /// <exception cref="Exception">No spreadsheet has that name.</exception>
     public string FindSpreadsheet(string name, out Spreadsheet spreadsheet)
     {
-        // Drive query strings escape a backslash and a single quote with a backslash.
-        var quotedName = name.Replace("\\", "\\\\").Replace("'", "\\'");
-        var list = _driveService.Files.List();
-        list.Q = $"name = '{quotedName}' and mimeType = 'application/vnd.google-apps.spreadsheet' and trashed = false";
-        list.Fields = "files(id, name)";
-        var file = list.Execute().Files?.FirstOrDefault();
+        var file = FindFile(name, "application/vnd.google-apps.spreadsheet");
         if (file == null)
         {
             throw new Exception($"Cannot find a Google spreadsheet named '{name}'");
@@ -39,6 +35,20 @@ public class GoogleSheetService
 
         spreadsheet = _sheetsService.Spreadsheets.Get(file.Id).Execute();
         return spreadsheet.Sheets[0].Properties.Title;
+    }
+
+    /// <summary>
+    /// The first Drive file named exactly <paramref name="name"/> (of that MIME type, when given)
+    /// and not in the trash, with its parents; null when there is none.
+    /// </summary>
+    public DriveFile FindFile(string name, string mimeType = null)
+    {
+        // Drive query strings escape a backslash and a single quote with a backslash.
+        var request = _driveService.Files.List();
+        request.Q = $"name = '{name.Replace("\\", "\\\\").Replace("'", "\\'")}' and trashed = false"
+                    + (mimeType == null ? "" : $" and mimeType = '{mimeType}'");
+        request.Fields = "files(id, name, parents)";
+        return request.Execute().Files?.FirstOrDefault();
     }
 
     /// <summary>
