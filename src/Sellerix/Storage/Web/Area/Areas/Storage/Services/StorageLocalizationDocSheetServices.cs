@@ -140,12 +140,14 @@ public class StorageLocalizationDocSheetServices
         // item per localized column.
         var newSheetKeys = localizeStorageKeys.Where(x => localizeSpreadSheet.Sheets.All(s => s.Properties.Title != x.Value)).ToList();
         if (newSheetKeys.Any())
+        {
             CreateNewLocalizeSheets(localizationSpreadsheetFileId, newSheetKeys.Select(x => x.Value), newSheetKeys.Max(x =>
             {
                 var gridStorageItem = _storageInstanceWithContextHelper.TryGetGridStorageItem(x.Key);
                 return gridStorageItem.BaseValues.Count() * _storageItemMetadata.GetBaseDataTypes(gridStorageItem.ValueType).Count(t => t is LocalizedDictionaryDataType);
             }), docHeaders);
-        Task.Delay(1000).Wait();
+            Task.Delay(1000).Wait();
+        }
 
         var dataToAdd = new List<ValueRange>();
         foreach (var (storageContextInnerGridKey, sheetTitle) in localizeStorageKeys)
