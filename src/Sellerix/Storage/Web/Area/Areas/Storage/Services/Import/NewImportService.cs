@@ -58,9 +58,7 @@ public class NewImportService
         var get = _sheetsService.Spreadsheets.Values.Get(spreadsheet.SpreadsheetId, sheetTitle);
         var valueRange = get.Execute();
 
-        var result = GridRowStorageItems(gridStorageItem, spreadsheet, sheetTitle, valueRange.Values);
-
-        return result;
+        return GridRowStorageItems(gridStorageItem, spreadsheet, sheetTitle, valueRange.Values);
     }
 
     /// <summary>
@@ -93,8 +91,8 @@ public class NewImportService
                 throw new Exception($"Cannot find sheet with name {title}");
             }
 
-            var valueRange = GridRowStorageItems(gridStorageItem, spreadsheet, title, valueRangeValues);
-            result.Add(gridStorageItem, valueRange);
+            var rows = GridRowStorageItems(gridStorageItem, spreadsheet, title, valueRangeValues);
+            result.Add(gridStorageItem, rows);
         }
 
         return result;
@@ -225,25 +223,25 @@ public class NewImportService
     public void AddMissingData(string spreadsheetId, string sheetTitle, IList<GridRowStorageItem> dataToAdd)
     {
         var valueRangeList = new List<ValueRange>();
-        foreach (var item2 in dataToAdd)
+        foreach (var item in dataToAdd)
         {
             // IndexOf searches by equality, so a repeated item gets the index of its first
             // occurrence and overwrites that row; the first cell holds this 1-based number.
-            var rowIndex = dataToAdd.IndexOf(item2) + 1;
+            var rowIndex = dataToAdd.IndexOf(item) + 1;
 
             var line = new List<object>() {rowIndex};
-            line.AddRange(item2.Data.Select(x => x.ToString()));
+            line.AddRange(item.Data.Select(x => x.ToString()));
 
             // Rows are written from column A, starting at sheet row 3 for the first item (2 + 0 +
             // 1), below the two leading rows that reading skips; the range spans the number cell
             // plus one column per data value.
-            string sheitiRange =
-                $"{sheetTitle}!{_googleSheetService.GetExcelColumnName(1)}{2 + dataToAdd.IndexOf(item2) + 1}:{_googleSheetService.GetExcelColumnName(1 + item2.Data.Length)}{2 + dataToAdd.IndexOf(item2) + 1}";
+            string sheetRange =
+                $"{sheetTitle}!{_googleSheetService.GetExcelColumnName(1)}{2 + dataToAdd.IndexOf(item) + 1}:{_googleSheetService.GetExcelColumnName(1 + item.Data.Length)}{2 + dataToAdd.IndexOf(item) + 1}";
 
             var valueRange = new ValueRange
             {
                 MajorDimension = "ROWS",
-                Range = sheitiRange,
+                Range = sheetRange,
                 Values = new List<IList<object>> {line}
             };
 
@@ -258,7 +256,7 @@ public class NewImportService
 
         var request = _sheetsService.Spreadsheets.Values.BatchUpdate(requestBody, spreadsheetId);
 
-        var response = request.Execute();
+        request.Execute();
     }
 
 
@@ -277,7 +275,7 @@ public class NewImportService
             throw new Exception($"Can't create instance for grsi {gridValueType.Name}.\r\n");
         }
 
-        var properceTypes = _storageItemMetadata.GetBaseDataTypes(gridStorageItem.ValueType);
+        var propertyTypes = _storageItemMetadata.GetBaseDataTypes(gridStorageItem.ValueType);
 
         var jsonSerializerOptions = new JsonSerializerOptions();
         jsonSerializerOptions.Converters.Add(new JsonStringEnumConverter());
@@ -285,32 +283,32 @@ public class NewImportService
         jsonSerializerOptions.PropertyNameCaseInsensitive = true;
 
         var result = new Dictionary<StorageKey, GridRowStorageItem>(importData.Count);
-        foreach (var jdjd in importData)
+        foreach (var keyAndRow in importData)
         {
-            var jd_key = jdjd.Key.RootElement;
+            var keyElement = keyAndRow.Key.RootElement;
             // Key values are joined in property order of the key document, giving the same comma
             // form as sheet keys.
-            var key_values = JsonSerializer.Deserialize<Dictionary<string, object>>(jd_key);
-            var keyString = string.Join(",", key_values.Values);
+            var keyValues = JsonSerializer.Deserialize<Dictionary<string, object>>(keyElement);
+            var keyString = string.Join(",", keyValues.Values);
 
             // парсим grid row data
             var rowData = new object[grsiInstance.Descriptions.Length];
-            var jd = jdjd.Value.RootElement;
+            var rowElement = keyAndRow.Value.RootElement;
             for (var i = 0; i < grsiInstance.Descriptions.Length; i++)
             {
                 var description = grsiInstance.Descriptions[i];
                 // GetProperty throws if a described field is missing from the row document; a JSON
                 // null leaves the slot null.
-                var value = jd.GetProperty(description);
+                var value = rowElement.GetProperty(description);
                 if (value.ValueKind != JsonValueKind.Null)
                 {
-                    // properceTypes is indexed the same as Descriptions, so both lists must stay
+                    // propertyTypes is indexed the same as Descriptions, so both lists must stay
                     // in the same order.
-                    rowData[i] = GetObject(value, properceTypes[i].GetSourceType, jsonSerializerOptions);
+                    rowData[i] = GetObject(value, propertyTypes[i].GetSourceType, jsonSerializerOptions);
                 }
             }
 
-            if (_storageInstanceHelper.TryInitGRSI(gridStorageItem, keyString, rowData, jd.ToString(),
+            if (_storageInstanceHelper.TryInitGRSI(gridStorageItem, keyString, rowData, rowElement.ToString(),
                     out var grsi, out var key))
             {
                 // Duplicates are checked using the key derived from keyString, while the stored
