@@ -130,13 +130,13 @@ namespace Sellerix.Storage.Web.Area.Areas.Storage.Helpers
                     var displayPropertyInfo = publicProperties[displayPropertyIndex];
                     // The display column is used only when BaseLibrary knows its property type.
                     // Otherwise every row is rendered in full below.
-                    var dataTypeAttribute = BaseLibrary.GetValue(displayPropertyInfo.PropertyType);
-                    if (dataTypeAttribute != null)
+                    var displayDataType = BaseLibrary.GetValue(displayPropertyInfo.PropertyType);
+                    if (displayDataType != null)
                     {
                         foreach (var kvp in gridStorageItem.BaseValues)
                         {
                             var value = GRSIPropertyToViewString(displayPropertyInfo, displayPropertyInfo.Name,
-                                dataTypeAttribute, displayPropertyInfo.GetValue(kvp.Value), isDetailed);
+                                displayDataType, displayPropertyInfo.GetValue(kvp.Value), isDetailed);
                             dictionary.Add(((StorageKey)kvp.Key).GetInnerKey.ToString(),
                                 value); // Прописываем значения из нужной колонки в связанной таблицы
                         }
@@ -193,11 +193,11 @@ namespace Sellerix.Storage.Web.Area.Areas.Storage.Helpers
                 if (displayPropertyIndex > -1)
                 {
                     var displayPropertyInfo = publicProperties[displayPropertyIndex];
-                    var displayPropertyIFromAttribute = BaseLibrary.GetValue(displayPropertyInfo.PropertyType);
-                    if (displayPropertyIFromAttribute != null)
+                    var displayDataType = BaseLibrary.GetValue(displayPropertyInfo.PropertyType);
+                    if (displayDataType != null)
                     {
                         return GRSIPropertyToViewString(displayPropertyInfo, displayPropertyInfo.Name,
-                            displayPropertyIFromAttribute, displayPropertyInfo.GetValue(gridRowStorageItem));
+                            displayDataType, displayPropertyInfo.GetValue(gridRowStorageItem));
                     }
                 }
             }
