@@ -247,8 +247,8 @@ namespace Sellerix.Storage.Web.Area.Areas.Storage.Controllers
 
         private IActionResult ImportError(StorageImportFilesModel model, string message)
         {
-            model.ErrorMesssage = message;
-            ViewBag.ErrorMesssage = message;
+            model.ErrorMessage = message;
+            ViewBag.ErrorMessage = message;
             return View(nameof(JSONImport), model);
         }
 

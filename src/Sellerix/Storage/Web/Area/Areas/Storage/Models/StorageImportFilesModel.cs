@@ -13,6 +13,6 @@ namespace Sellerix.Storage.Web.Area.Areas.Storage.Models
         [Required]
         public int BranchId { get; set; }
 
-        public string ErrorMesssage { get; set; } = null!;
+        public string ErrorMessage { get; set; } = null!;
     }
 }
