@@ -15,10 +15,10 @@ internal static class AuthDBHelper
     /// the result.
     /// </summary>
     public static Task<Dictionary<string, string>> GetUserNamesAsync(
-        this UserManager<ApplicationUser> db, IEnumerable<System.Guid> userIds, CancellationToken cancellationToken)
+        this UserManager<ApplicationUser> userManager, IEnumerable<System.Guid> userIds, CancellationToken cancellationToken)
     {
         var userIdentities = userIds.Select(x => x.ToString());
-        return db.Users.AsNoTracking().Where(x => userIdentities.Contains(x.Id)).Select(x => new { x.Id, x.UserName })
+        return userManager.Users.AsNoTracking().Where(x => userIdentities.Contains(x.Id)).Select(x => new { x.Id, x.UserName })
             .ToDictionaryAsync(x => x.Id, x => x.UserName, cancellationToken);
     }
 }

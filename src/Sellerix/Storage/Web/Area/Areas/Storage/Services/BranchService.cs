@@ -152,7 +152,7 @@ internal class BranchService : IBranchService
     /// <summary>
     /// The grids, each with the version, user and time of its last change on the branch.
     /// </summary>
-    public async Task<List<StorageItemDTO>> GetStorageItemsAsync(UserManager<ApplicationUser> authDb, int branchId,
+    public async Task<List<StorageItemDTO>> GetStorageItemsAsync(UserManager<ApplicationUser> userManager, int branchId,
         CancellationToken cancellationToken)
     {
         var versions = await _storagePairRepository.GetAvailableVersionsAsync(
@@ -164,7 +164,7 @@ internal class BranchService : IBranchService
             .ToDictionaryAsync(x => x.Key, x => x.Version, cancellationToken);
         var storageVersions = await _db.StorageVersions.AsNoTracking()
             .Where(x => lastVersions.Values.Contains(x.Version)).ToDictionaryAsync(x => x.Version, cancellationToken);
-        var userNames = await authDb.GetUserNamesAsync(storageVersions.Values.Select(x => x.UserId).Distinct(),
+        var userNames = await userManager.GetUserNamesAsync(storageVersions.Values.Select(x => x.UserId).Distinct(),
             cancellationToken);
         return _storageHelper.GsiDict.Keys.Order().Select(key =>
         {

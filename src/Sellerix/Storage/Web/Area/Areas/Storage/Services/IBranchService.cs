@@ -33,7 +33,7 @@ namespace Sellerix.Storage.Web.Area.Areas.Storage.Services
         Task DeleteBranchAsync(int branchId, Guid deletedBy, CancellationToken cancellationToken);
         Task<List<BranchNameDTO>> GetBranchNamesAsync(bool activeOnly, CancellationToken cancellationToken);
         Task<int> GetBranchVersionAsync(int branchId, CancellationToken cancellationToken);
-        Task<List<StorageItemDTO>> GetStorageItemsAsync(UserManager<ApplicationUser> authDb, int branchId,
+        Task<List<StorageItemDTO>> GetStorageItemsAsync(UserManager<ApplicationUser> userManager, int branchId,
             CancellationToken cancellationToken);
         string GetBranchDocName(string branchName);
         string GetBranchDocName(string docName, string branchName);
