@@ -52,9 +52,9 @@ public class ImportExport
     
     private static GoogleCredential LoadCredentialsFromFile()
     {
-        // Strips the "~/" prefix so the path resolves under the program's base directory, giving
-        // .credentials/google_credentials.json there; a missing file throws on open.
-        using var stream = new FileStream(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "~/.credentials/google_credentials.json".Replace("~/", "")), FileMode.Open, FileAccess.Read, FileShare.Read);
+        // The key file is .credentials/google_credentials.json under the program's base directory;
+        // a missing file throws on open.
+        using var stream = new FileStream(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ".credentials/google_credentials.json"), FileMode.Open, FileAccess.Read, FileShare.Read);
         return GoogleCredential
             .FromStream(stream)
             .CreateScoped(Scopes);
