@@ -17,24 +17,21 @@ namespace AspNetCoreGeneratedDocument
         #pragma warning disable 1998
         public async override global::System.Threading.Tasks.Task ExecuteAsync()
         {
-            Microsoft.AspNetCore.Html.IHtmlContent __tagHelperString1 = Microsoft.AspNetCore.Mvc.Rendering.HtmlHelperLinkExtensions.ActionLink((global::Microsoft.AspNetCore.Mvc.Rendering.IHtmlHelper)Html, "Storage", "Index", "Storage", (object)(null), (object)(null));
-            Microsoft.AspNetCore.Html.IHtmlContent __tagHelperString2 = Microsoft.AspNetCore.Mvc.Rendering.HtmlHelperLinkExtensions.ActionLink((global::Microsoft.AspNetCore.Mvc.Rendering.IHtmlHelper)Html, (string)($"Grid \'#{Model.GridKey} {Model.GridName}\'"), "Grid", "Storage", (object)(new {
+            Microsoft.AspNetCore.Html.IHtmlContent storageLink = Microsoft.AspNetCore.Mvc.Rendering.HtmlHelperLinkExtensions.ActionLink(Html, "Storage", "Index", "Storage", null, null);
+            Microsoft.AspNetCore.Html.IHtmlContent gridLink = Microsoft.AspNetCore.Mvc.Rendering.HtmlHelperLinkExtensions.ActionLink(Html, $"Grid \'#{Model.GridKey} {Model.GridName}\'", "Grid", "Storage", new {
                 Key = Model.GridKey
-            }), (object)(null));
+            }, null);
             // Set before the breadcrumb is built, because the last breadcrumb segment reads the
             // title back.
             ViewBag.Title = "Edit";
-            Microsoft.AspNetCore.Html.HtmlContentBuilder __tagHelperString3 = new Microsoft.AspNetCore.Html.HtmlContentBuilder();
-            __tagHelperString3.AppendHtml(__tagHelperString1);
-            __tagHelperString3.Append(" / ");
-            __tagHelperString3.AppendHtml(__tagHelperString2);
-            // This is the same builder under a second name, so the append below goes into the
-            // header stored in SubHeader.
-            Microsoft.AspNetCore.Html.HtmlContentBuilder __tagHelperString4 = __tagHelperString3;
+            Microsoft.AspNetCore.Html.HtmlContentBuilder subHeader = new Microsoft.AspNetCore.Html.HtmlContentBuilder();
+            subHeader.AppendHtml(storageLink);
+            subHeader.Append(" / ");
+            subHeader.AppendHtml(gridLink);
             // With grid 3 named 'Ore' and ItemId 5, the header reads "Storage / Grid '#3 Ore'/
             // (#5) / Edit".
-            __tagHelperString4.AppendHtml(string.Format("/ (#{0}) / {1}", Model.ItemId, (object)ViewBag.Title));
-            ViewBag.SubHeader = __tagHelperString3;
+            subHeader.AppendHtml(string.Format("/ (#{0}) / {1}", Model.ItemId, (object)ViewBag.Title));
+            ViewBag.SubHeader = subHeader;
             
 WriteLiteral("\n");
             
