@@ -106,10 +106,10 @@ public class StorageLocalizationDocSheetServices
         var localizeStorageKeys = new Dictionary<byte, string>();
         foreach (var storageKey in _storageHelper.GetStorageKeys())
         {
-            var storageItemWithContextLog = (GridRowStorageItem)Activator.CreateInstance(_storageInstanceWithContextHelper.TryGetGridStorageItem(storageKey).ValueType)!;
-            if (storageItemWithContextLog is null) continue;
+            var gridRowStorageItem = (GridRowStorageItem)Activator.CreateInstance(_storageInstanceWithContextHelper.TryGetGridStorageItem(storageKey).ValueType)!;
+            if (gridRowStorageItem is null) continue;
             
-            if (storageItemWithContextLog.BaseDataTypes.Any(x => x is LocalizedDictionaryDataType))
+            if (gridRowStorageItem.BaseDataTypes.Any(x => x is LocalizedDictionaryDataType))
             {
                 localizeStorageKeys.Add(storageKey, _storageKeys.GetStorageKeyTypeStr(storageKey));
             }
@@ -161,7 +161,6 @@ public class StorageLocalizationDocSheetServices
             var baseDataTypes = _storageItemMetadata.GetBaseDataTypes(storageContextGridStorageItem.ValueType);
             var descriptions = _storageItemMetadata.GetDescriptions(storageContextGridStorageItem.ValueType);
             var valuesToAdd = new List<IList<object>>();
-            var columnName = sheetTitle;
 
             // The counter is passed to AddLocalizeRowData so each row's preview formula refers to
             // its own row.
@@ -184,9 +183,9 @@ public class StorageLocalizationDocSheetServices
             // Only the first data row gets this formula. It runs BYROW over A2:A, so it fills
             // column 3 for every row below it. AddLocalizeRowData leaves that column null so
             // nothing blocks the fill.
-            valuesToAdd[0][2] = GetTranslatePropertiesFormulaStr(columnName, storageContextGridStorageItem.GridSK.GridPrimaryKeyLength);
+            valuesToAdd[0][2] = GetTranslatePropertiesFormulaStr(sheetTitle, storageContextGridStorageItem.GridSK.GridPrimaryKeyLength);
             
-            if (TryGetValueRange(columnName, valuesToAdd, 2, out var localizedKeysValueRange))
+            if (TryGetValueRange(sheetTitle, valuesToAdd, 2, out var localizedKeysValueRange))
             {
                 dataToAdd.Add(localizedKeysValueRange);
             }
@@ -197,8 +196,8 @@ public class StorageLocalizationDocSheetServices
         // These casts hold only when the client was initialised with a service-account Google
         // credential; anything else throws InvalidCastException. The account id is the user editor
         // of every protected range, so the service can still write into them.
-        var unionInitializer = (GoogleCredential)_initializer.HttpClientInitializer;
-        var signInServiceAccount = (ServiceAccountCredential)unionInitializer.UnderlyingCredential;
+        var googleCredential = (GoogleCredential)_initializer.HttpClientInitializer;
+        var serviceAccountCredential = (ServiceAccountCredential)googleCredential.UnderlyingCredential;
 
         var requests = new List<Google.Apis.Sheets.v4.Data.Request>();
         foreach (var sheetTitle in localizeStorageKeys.Values)
@@ -218,12 +217,12 @@ public class StorageLocalizationDocSheetServices
             requests.Add(SetFillColorForProtectedRow(currentSheetId, startRow: 2, startColumn: 1, endColumn: docHeaders.Count));
             
             // Row index 0 is the header row.
-            requests.Add(AddLocalizedProtectedRange("_HeaderProtectionRange", currentSheetId, sheetTitle, startRow: 0, endRow: 1, startColumn: 0, endColumn: docHeaders.Count, editUsers: new List<string>{signInServiceAccount.Id}));
+            requests.Add(AddLocalizedProtectedRange("_HeaderProtectionRange", currentSheetId, sheetTitle, startRow: 0, endRow: 1, startColumn: 0, endColumn: docHeaders.Count, editUsers: new List<string>{serviceAccountCredential.Id}));
             
             // From row index 1 to the end, columns 0 to 2 are locked: key, description and the
             // translate-properties formula.
-            requests.Add(AddLocalizedProtectedRange("_LocalizedKeysProtectionRange", currentSheetId, sheetTitle, startRow: 1, endColumn: 3, editUsers: new List<string>{signInServiceAccount.Id}));
-            requests.Add(AddLocalizedProtectedRange("_LocalizedKeysProtectionRange", currentSheetId, sheetTitle, startRow: 1, startColumn: 4, endColumn: 4, editUsers: new List<string>{signInServiceAccount.Id}));
+            requests.Add(AddLocalizedProtectedRange("_LocalizedKeysProtectionRange", currentSheetId, sheetTitle, startRow: 1, endColumn: 3, editUsers: new List<string>{serviceAccountCredential.Id}));
+            requests.Add(AddLocalizedProtectedRange("_LocalizedKeysProtectionRange", currentSheetId, sheetTitle, startRow: 1, startColumn: 4, endColumn: 4, editUsers: new List<string>{serviceAccountCredential.Id}));
         }
 
         var spreadSheetRequest = new BatchUpdateSpreadsheetRequest { Requests = requests };
@@ -262,7 +261,7 @@ public class StorageLocalizationDocSheetServices
             };
             requests.Add(request);
 
-            var range = $"{sheetTitle}!A2:{columnName}{1}";
+            var range = $"{sheetTitle}!A2:{columnName}1";
             valueRangeList.Add(new ValueRange
             {
                 MajorDimension = "ROWS",
@@ -404,11 +403,11 @@ public class StorageLocalizationDocSheetServices
 
             if (dataToAdd.Any())
             {
-                var body01 = new BatchUpdateValuesRequest
+                var batchUpdateValuesRequest = new BatchUpdateValuesRequest
                 {
                     ValueInputOption = "USER_ENTERED", Data = dataToAdd
                 };
-                _sheetsService.Spreadsheets.Values.BatchUpdate(body01, spreadsheet.SpreadsheetId).Execute();
+                _sheetsService.Spreadsheets.Values.BatchUpdate(batchUpdateValuesRequest, spreadsheet.SpreadsheetId).Execute();
             }
         }
     }
@@ -419,37 +418,37 @@ public class StorageLocalizationDocSheetServices
     /// </summary>
     public (ValueRange formulaValues, ValueRange dataValues) AddLocalizationRow(string sheetTitle, int columnIndex, GridStorageItem gridStorageItem, string description, int localizedStartRow)
     {
-        var excelStartRow = 3;
-        var excelEndRow = localizedStartRow;
+        var formulaRow = 3;
+        var dataRow = localizedStartRow;
         var gridPrimaryKeyLength = gridStorageItem.GridSK.GridPrimaryKeyLength;
         var excelColumnName = _googleSheetService.GetExcelColumnName(columnIndex + gridPrimaryKeyLength + 1);
         
-        var localizationSheetValues = new List<IList<object>>();
+        var formulas = new List<IList<object>>();
         var values = new List<IList<object>>();
-        foreach (var innerStorageItem in gridStorageItem.BaseInnerKeys)
+        foreach (var innerStorageKey in gridStorageItem.BaseInnerKeys)
         {
-            localizationSheetValues.Add(GetLocalizedFormula(gridPrimaryKeyLength, excelStartRow, excelColumnName, sheetTitle));
-            excelStartRow ++;
+            formulas.Add(GetLocalizedFormula(gridPrimaryKeyLength, formulaRow, excelColumnName, sheetTitle));
+            formulaRow ++;
 
-            values.Add(AddLocalizeRowData(excelEndRow, (StorageKey)innerStorageItem, gridStorageItem.Version, description, (byte)columnIndex));
-            excelEndRow++;
+            values.Add(AddLocalizeRowData(dataRow, (StorageKey)innerStorageKey, gridStorageItem.Version, description, (byte)columnIndex));
+            dataRow++;
         }
 
-        var dataValueRange = new ValueRange
+        var formulaValueRange = new ValueRange
         {
             MajorDimension = "ROWS",
             Range = $"{sheetTitle}!{excelColumnName}3:{excelColumnName}{gridStorageItem.Count + 3}",
-            Values = localizationSheetValues
+            Values = formulas
         };
         var columnCount = values.FirstOrDefault()?.Count ?? 0;
-        var formulaValueRange = new ValueRange
+        var dataValueRange = new ValueRange
         {
             MajorDimension = "ROWS",
             Range = $"{sheetTitle}!{_googleSheetService.GetExcelColumnName(1)}{localizedStartRow}:{_googleSheetService.GetExcelColumnName(columnCount)}{values.Count + localizedStartRow}",
             Values = values
         };
         
-        return (dataValueRange, formulaValueRange);
+        return (formulaValueRange, dataValueRange);
     }
 
     /// <summary>
@@ -545,17 +544,17 @@ public class StorageLocalizationDocSheetServices
     {
         var excelColumnName = _googleSheetService.GetExcelColumnName(columnIndex + innerGridPrimaryKeyLength + 1);
 
-        var exportedHeaders = new List<IList<object>>();
+        var formulas = new List<IList<object>>();
         for (var i = 0; i < gridRowStorageItemsCount; i++)
         {
-            exportedHeaders.Add(GetLocalizedFormula(innerGridPrimaryKeyLength, row.Value, excelColumnName, sheetTitle));
+            formulas.Add(GetLocalizedFormula(innerGridPrimaryKeyLength, row.Value, excelColumnName, sheetTitle));
             row++;
         }
         return new ValueRange
         {
             MajorDimension = "ROWS",
             Range = $"{sheetTitle}!{excelColumnName}3:{excelColumnName}{gridRowStorageItemsCount + 3}",
-            Values = exportedHeaders
+            Values = formulas
         };
     }
 
@@ -590,7 +589,7 @@ public class StorageLocalizationDocSheetServices
         var innerKeyValue = DataTypeExt.ToViewString(innerKey, innerKey.GetType()) ?? "";
         // The preview joins the row-1 header and this row's value for columns F, G and H, the
         // first three language columns, one per line.
-        var s = $"=CONCATENATE(F$1;\":\";F{row};CHAR(10);G$1;\":\";G{row};CHAR(10);H$1;\":\";H{row})";
+        var previewFormula = $"=CONCATENATE(F$1;\":\";F{row};CHAR(10);G$1;\":\";G{row};CHAR(10);H$1;\":\";H{row})";
         
         var metaAndTranslationRow = new List<object>
         {
@@ -598,7 +597,7 @@ public class StorageLocalizationDocSheetServices
             description,
             null,
             null, 
-            s
+            previewFormula
         };
         
         foreach (var language in ConfigHelper.Languages)
@@ -621,16 +620,16 @@ public class StorageLocalizationDocSheetServices
     /// </summary>
     public string GetTranslatePropertiesFormulaStr(string sheetName, int lastIdColumnNumber)
     {
-        var firstLangRow = _googleSheetService.GetExcelColumnName(3);
+        var translatePropertiesColumn = _googleSheetService.GetExcelColumnName(3);
         var storageConfigSheetName = $"{StorageSheetsHelper.StorageConfigSheetName}!B1";
-        var match = $"IMPORTRANGE({storageConfigSheetName},\"{sheetName}!A{2}:{2}\")";
-        var address = $"MATCH({firstLangRow}{1}, {match}, 0)";
-        var substitute = "SUBSTITUTE(ADDRESS(1, " + address + ", 4), 1, \"\")";
+        var storageHeaders = $"IMPORTRANGE({storageConfigSheetName},\"{sheetName}!A2:2\")";
+        var match = $"MATCH({translatePropertiesColumn}1, {storageHeaders}, 0)";
+        var columnLetter = "SUBSTITUTE(ADDRESS(1, " + match + ", 4), 1, \"\")";
         
         // A single-column key is compared with column A directly, without joining.
         if (lastIdColumnNumber == 1)
         {
-            return $"=IF(ISNA({address}), \"\", byrow(A2:A, lambda(r, Filter(IMPORTRANGE({storageConfigSheetName},\"{sheetName}!\"&{substitute} &\"2:\"&{substitute}), IMPORTRANGE({storageConfigSheetName},\"{sheetName}!A2:A\")=r))))";
+            return $"=IF(ISNA({match}), \"\", byrow(A2:A, lambda(r, Filter(IMPORTRANGE({storageConfigSheetName},\"{sheetName}!\"&{columnLetter} &\"2:\"&{columnLetter}), IMPORTRANGE({storageConfigSheetName},\"{sheetName}!A2:A\")=r))))";
         }
         
         // With a composite key, each storage row's key columns are joined with commas to compare
@@ -638,7 +637,7 @@ public class StorageLocalizationDocSheetServices
         // and y becomes "x,y".
         var lastExcelColumn = _googleSheetService.GetExcelColumnName(lastIdColumnNumber);
         return
-            $"=IF(ISNA({address}), \"\", byrow(A2:A, lambda(r, Filter(IMPORTRANGE({storageConfigSheetName},\"{sheetName}!\"&{substitute} &\"2:\"&{substitute}), BYROW(IMPORTRANGE({storageConfigSheetName},\"{sheetName}!A2:{lastExcelColumn}\"),lambda(x, JOIN(\",\",x)))=r))))";
+            $"=IF(ISNA({match}), \"\", byrow(A2:A, lambda(r, Filter(IMPORTRANGE({storageConfigSheetName},\"{sheetName}!\"&{columnLetter} &\"2:\"&{columnLetter}), BYROW(IMPORTRANGE({storageConfigSheetName},\"{sheetName}!A2:{lastExcelColumn}\"),lambda(x, JOIN(\",\",x)))=r))))";
     }
 
     /// <summary>
