@@ -9,7 +9,7 @@ using Sellerix.Storage.Interfaces;
 namespace Sellerix.Storage.Web.Area.Tests;
 
 /// <summary>
-/// Jobs B1–B9: the branch screens through HTTP on the example host.
+/// The branch screens through HTTP on the example host.
 /// </summary>
 public class BranchTests
 {

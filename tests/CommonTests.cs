@@ -8,7 +8,7 @@ namespace Sellerix.Storage.Web.Area.Tests;
 public class CommonTests
 {
     [Fact]
-    public void C1_StorageInfoTypeIsRegisteredAtStartAndRoundTrips()
+    public void StorageInfoTypeIsRegisteredAtStartAndRoundTrips()
     {
         using var host = new TestHost();
         _ = host.Services;
@@ -20,7 +20,7 @@ public class CommonTests
     }
 
     [Fact]
-    public void C1_IsObjectsChangedLooksAtEveryField()
+    public void IsObjectsChangedLooksAtEveryField()
     {
         var dataType = new StorageInfoDataType();
         var info = new StorageInfo(1, 2, 3, "a");
@@ -38,7 +38,7 @@ public class CommonTests
     }
 
     [Fact]
-    public async Task C2_CollectionHelpersChangeTheCollectionInPlace()
+    public async Task CollectionHelpersChangeTheCollectionInPlace()
     {
         var dic = new Dictionary<string, int> { ["a"] = 1 };
         dic.AddIfNotExists("a", 2);
@@ -56,7 +56,7 @@ public class CommonTests
     }
 
     [Fact]
-    public async Task C2_NullCollectionIsRefused()
+    public async Task NullCollectionIsRefused()
     {
         Dictionary<string, int> dic = null;
         Assert.Throws<ArgumentNullException>(() => dic.AddIfNotExists("a", 1));

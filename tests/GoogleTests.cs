@@ -11,7 +11,7 @@ using Sellerix.Storage.Web.Area.Areas.Storage.Services.Import;
 namespace Sellerix.Storage.Web.Area.Tests;
 
 /// <summary>
-/// Jobs G1–G3 and the Google document steps of B2, B4, B5, B6, on the shared Google stand-in.
+/// Import from Google Sheets and the Google documents of branches, on the shared Google stand-in.
 /// </summary>
 public class GoogleTests
 {
@@ -37,7 +37,7 @@ public class GoogleTests
         TestHost.GoogleStore.Files.SingleOrDefault(x => x.Name == name);
 
     [Fact]
-    public void G1_GridsAreReadFromTheDocument()
+    public void GridsAreReadFromTheDocument()
     {
         using var host = new TestHost();
         var import = host.Service<NewImportService>();
@@ -54,7 +54,7 @@ public class GoogleTests
     }
 
     [Fact]
-    public void G1_MistakesInTheSheetAreRefused()
+    public void MistakesInTheSheetAreRefused()
     {
         using var host = new TestHost();
         var import = host.Service<NewImportService>();
@@ -71,7 +71,7 @@ public class GoogleTests
     }
 
     [Fact]
-    public void G2_AddMissingDataWritesTheRows()
+    public void AddMissingDataWritesTheRows()
     {
         using var host = new TestHost();
         var name = Seed(["Locations"], ["Id", "Name", "Level"]);
@@ -85,7 +85,7 @@ public class GoogleTests
     }
 
     [Fact]
-    public void G3_ServicesFromTheKeyFileReachTheStandIn()
+    public void ServicesFromTheKeyFileReachTheStandIn()
     {
         using var host = new TestHost();
         var configs = host.Service<IOptionsMonitor<CustomStorageConfigs>>();

@@ -7,7 +7,7 @@ using Sellerix.Storage.Items.Grids;
 namespace Sellerix.Storage.Web.Area.Tests;
 
 /// <summary>
-/// Jobs H1–H3: a branch's versions, a version's details and reverting, through HTTP on the example host.
+/// A branch's versions, a version's details and reverting, through HTTP on the example host.
 /// </summary>
 public class HistoryTests
 {
@@ -33,18 +33,18 @@ public class HistoryTests
         await SaveRowAsync(client, branchId, 1, "Forest", "5");
         await SaveRowAsync(client, branchId, 2, "Cave", "3");
 
-        // H1: newest first, each linking to its Details and Revert.
+        // Newest first, each linking to its Details and Revert.
         var versions = await VersionsAsync(client, branchId);
         Assert.Equal(versions.OrderDescending(), versions);
         Assert.Contains($"href=\"/Storage/History/Revert?version={saved}&amp;branchId={branchId}\"",
             await client.GetStringAsync($"/Storage/History/VersionManager/{branchId}"));
 
-        // H2: the change of row 1 shows its previous value, the new row 2 is Added.
+        // The change of row 1 shows its previous value, the new row 2 is Added.
         var changed = await client.GetStringAsync($"/Storage/History/Details/{versions[1]}");
         Assert.Matches("Locations#1</td>\\s*<td>Changed</td>[\\s\\S]*Name: Forest, Level: 1\\s*</td>\\s*<td>Name: Forest, Level: 5", changed);
         Assert.Matches("Locations#2</td>\\s*<td>Added</td>", await client.GetStringAsync($"/Storage/History/Details/{versions[0]}"));
 
-        // H3: the preview lists the grid and both rows; confirming writes one new version.
+        // The preview lists the grid and both rows; confirming writes one new version.
         var revert = await client.GetStringAsync($"/Storage/History/Revert?version={saved}&branchId={branchId}");
         Assert.Contains("Locations#2</td>", revert);
         Assert.Contains("(removed)", revert);

@@ -10,7 +10,7 @@ using Sellerix.Storage.Items.Grids;
 namespace Sellerix.Storage.Web.Area.Tests;
 
 /// <summary>
-/// Jobs S1–S4: a branch's storage, a grid, editing a row and importing rows, through HTTP on the example host.
+/// A branch's storage, a grid, editing a row and importing rows, through HTTP on the example host.
 /// </summary>
 public class StorageTests
 {
@@ -36,17 +36,17 @@ public class StorageTests
         using var _ = host;
         Assert.Equal(HttpStatusCode.Redirect, (await TestHost.EditRowAsync(client, branchId, 2, 1, "Sword", "10", "1")).StatusCode);
 
-        // S1: the grids link to Grid, Import and History.
+        // The grids link to Grid, Import and History.
         var index = await client.GetStringAsync($"/Storage/Storage/Index/{branchId}");
         Assert.All(new[] { "href=\"/Storage/Storage/Grid?Key=2\">Items</a>", $"/Storage/Storage/JSONImport?BranchId={branchId}&amp;Key=2",
             $"/Storage/History/VersionManager/{branchId}" }, x => Assert.Contains(x, index));
 
-        // S2: the related location shown by name, the column notes, the last change and Edit links.
+        // The related location shown by name, the column notes, the last change and Edit links.
         var grid = await client.GetStringAsync("/Storage/Storage/Grid?Key=2");
         Assert.All(new[] { "<td>1 - Forest</td>", "Price in gold", "Last edited by admin", "EditItem?GridKey=2&amp;ItemId=1\">Edit" },
             x => Assert.Contains(x, grid));
 
-        // S3: the rendered form posted back as it is, one value changed, is a new version.
+        // The rendered form posted back as it is, one value changed, is a new version.
         var page = await client.GetStringAsync("/Storage/Storage/EditItem?GridKey=2&ItemId=1");
         var fields = Regex.Matches(page, "<input [^>]*name=\"([^\"]+)\"[^>]*value=\"([^\"]*)\"")
             .ToDictionary(m => m.Groups[1].Value, m => WebUtility.HtmlDecode(m.Groups[2].Value));
