@@ -39,20 +39,20 @@ namespace AspNetCoreGeneratedDocument
                 WriteLiteral("                </tr>\n                </thead>\n                <tr id=\"descriptionRow\" class=\"tableDescriptionData\" role=\"row\">\n");
                 // Zero-based column position written as data-index; with three entries the cells
                 // get 0, 1 and 2.
-                var allowedDeleteIndex = 0;
+                var columnIndex = 0;
                 // Walks the same array in the same order as the header loop, so each text cell
                 // sits under its name.
                 foreach (var info in Model)
                 {
                     WriteLiteral("                        <td class=\"descriptionColumn\" data-index=\"");
-                    Write(allowedDeleteIndex);
+                    Write(columnIndex);
                     WriteLiteral("\" data-type=\"");
                     // Every description cell carries the same Row type.
                     Write(StorageInfoType.Row);
                     WriteLiteral("\" style=\"background-color: lightgray\">");
                     Write(info?.Text);
                     WriteLiteral("</td>\n");
-                    allowedDeleteIndex++;
+                    columnIndex++;
                 }
                 WriteLiteral("                </tr>\n            </table>\n        </div>\n");
             }
