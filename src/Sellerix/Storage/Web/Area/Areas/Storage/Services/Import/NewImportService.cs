@@ -232,11 +232,11 @@ public class NewImportService
             var line = new List<object>() {rowIndex};
             line.AddRange(item.Data.Select(x => x.ToString()));
 
-            // Rows are written from column A, starting at sheet row 3 for the first item (2 + 0 +
-            // 1), below the two leading rows that reading skips; the range spans the number cell
-            // plus one column per data value.
+            // Rows are written from column A, starting at sheet row 3 for the first item (2 + 1),
+            // below the two leading rows that reading skips; the range spans the number cell plus
+            // one column per data value.
             string sheetRange =
-                $"{sheetTitle}!{_googleSheetService.GetExcelColumnName(1)}{2 + dataToAdd.IndexOf(item) + 1}:{_googleSheetService.GetExcelColumnName(1 + item.Data.Length)}{2 + dataToAdd.IndexOf(item) + 1}";
+                $"{sheetTitle}!{_googleSheetService.GetExcelColumnName(1)}{2 + rowIndex}:{_googleSheetService.GetExcelColumnName(1 + item.Data.Length)}{2 + rowIndex}";
 
             var valueRange = new ValueRange
             {
